@@ -1,0 +1,13 @@
+namespace WpsGoWifi
+{
+    /// <summary>
+    /// Lower numbers are more severe: 1 is a serious error and 4 is trace.
+    /// </summary>
+    public enum LOG_LEVEL
+    {
+        LL_SERIOUS_ERROR = 1,
+        LL_SUB_FUNC = 2,
+        LL_NORMAL_LOG = 3,
+        LL_TRACE_LOG = 4
+    }
+}
