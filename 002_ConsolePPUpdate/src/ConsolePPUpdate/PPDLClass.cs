@@ -595,6 +595,7 @@ namespace ConsolePPUpdate
 	    public string m_Message;
 	    public string m_Version;
 	    public string m_OK;
+	    public Class_PoJo_PPMemo_List m_MessageLst;
 		static public Class_Update_Ini Get( string iniName )
 		{
 		    Class_Update_Ini oneObj = new Class_Update_Ini();
@@ -687,7 +688,7 @@ namespace ConsolePPUpdate
                 
                 if ( !bIsNew ) 
                 {
-                    oneMutex.m_LiveMutex = null;
+                    oneMutex.m_LiveMutex.Dispose();
                     oneMutex = null;
                 }
             }
