@@ -18,6 +18,7 @@ namespace LogAnalyzer
         public App()
             : base()
         {
+            AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
         }
 
         protected override void OnStartup(StartupEventArgs e)

@@ -427,8 +427,8 @@ namespace LogAnalyzer
                     directoryPath = localLogPath + "Log";
                     if (Directory.Exists(directoryPath))
                     {
-                        string msg = string.Format(Properties.Resources.AskDeleteExistingLog, directoryPath);
-                        MessageBoxResult result = MessageBox.Show(this, msg, "PPLogTool", MessageBoxButton.OKCancel,
+                        string askMsg = string.Format(Properties.Resources.AskDeleteExistingLog, directoryPath);
+                        MessageBoxResult result = MessageBox.Show(this, askMsg, "PPLogTool", MessageBoxButton.OKCancel,
                             MessageBoxImage.Question);
                         // Cancel aborts the whole extraction. A failed delete is only printed, and
                         // extraction still goes ahead.
@@ -528,7 +528,7 @@ namespace LogAnalyzer
                 backgroundWorker.ProgressChanged += backgroundWorker_ProgressChanged;
                 backgroundWorker.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
 
-                progressBar1.Maximum = 5;
+                progressBar1.Maximum = 8;
                 progressBar1.Value = 0;
                 backgroundWorker.RunWorkerAsync(GetSelectedApp(CMBX_ProductSelector.SelectedIndex));
             }

@@ -93,7 +93,7 @@ namespace LogAnalyzer
             str = "";
             if (Format == 1)
             {
-                str += logTime.ToString("\x0HH:mm:ss-fff");
+                str += logTime.ToString("HH:mm:ss-fff");
                 switch (logLevel)
                 {
                     case LOG_LEVEL.LL_NORMAL_LOG:

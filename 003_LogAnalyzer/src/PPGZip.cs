@@ -96,7 +96,7 @@ namespace LogAnalyzer
             FileStream sourceFile = null;
             try
             { 
-            sourceFile = File.OpenWrite(sOutFile);
+            sourceFile = File.Create(sOutFile);
             using (GZipStream outFile = new GZipStream(sourceFile, CompressionMode.Compress))
             {
                 foreach (string sFilePath in sFiles)

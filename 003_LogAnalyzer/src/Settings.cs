@@ -149,7 +149,7 @@ namespace LogAnalyzer
                 if (!settings._bSaveImportedFiles)
                 {
                     overrides.Add(typeof(Settings), "importedLogFileList", attributes);
-                    overrides.Add(typeof(Settings), "m_OrgImportPath", attributes);
+                    overrides.Add(typeof(Settings), "OriginalImportPath", attributes);
                 }
 
                 if (File.Exists(FileName))

@@ -58,7 +58,7 @@ namespace LogAnalyzer
         /// </summary>
         private void StartupWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            if (Settings.Default.IsRestartCollector && IsAdministrator()) Btn_UseLogCollectTool_Click(this, null);
+            if (Properties.Settings.Default.IsRestartCollector && IsAdministrator()) Btn_UseLogCollectTool_Click(this, null);
         }
 
         private void Btn_UseLogAnalysisTool_Click(object sender, RoutedEventArgs e)

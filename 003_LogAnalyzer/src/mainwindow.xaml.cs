@@ -27,7 +27,7 @@ namespace LogAnalyzer
     {
         #region Properites
         public static readonly DependencyProperty iUseToolProperty = DependencyProperty.Register(
-            "iUseTool", typeof(Int32), typeof(MainWindow), new UIPropertyMetadata(null)
+            "iUseTool", typeof(Int32), typeof(MainWindow), new UIPropertyMetadata(0)
             );
         [DllImport("USER32.DLL", CharSet = CharSet.Unicode)]
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
@@ -1756,7 +1756,7 @@ namespace LogAnalyzer
 
                 string _logTimeString;
                 if (_logTime != null)
-                    _logTimeString = _logTime.Value.ToString("yyyy/MM/dd HH:mm:ss:fff");
+                    _logTimeString = _logTime.Value.ToString("yyyy/MM/dd");
                 else
                     _logTimeString = "";
 
