@@ -20,6 +20,7 @@ namespace WpsGoWifi
         DEVICE_NOT_CONNECTED,
         DEVICE_UNPAIRED,
         DEVICE_IS_PAIRED_BY_OTHER_APP,
-        PARAM_ERROR
+        PARAM_ERROR,
+        OK
     }
 }

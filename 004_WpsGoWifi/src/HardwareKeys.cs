@@ -6,6 +6,7 @@ namespace WpsGoWifi
     internal enum HardwareKeys
     {
         None = 0,
+        Dot = 0,
         Enter = 1,
         Space = 2,
         Tab = 3,

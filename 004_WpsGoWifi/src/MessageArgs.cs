@@ -42,4 +42,31 @@ namespace WpsGoWifi
         public ResponseCode code;
         public string data;
     }
+
+    // 掃描結果
+    public class ScanContent : Content
+    {
+        public ScanText text;
+    }
+
+    public class ScanText
+    {
+        public string scanBody;
+    }
+
+    // 裝置資訊、電量與設定的回應
+    public class DeviceContent : Content
+    {
+        public DeviceText text;
+    }
+
+    public class DeviceText
+    {
+        public string devModel;
+        public string firmwareVer;
+        public string appVer;
+        public string devId;
+        public int electric;
+        public int scanLang;
+    }
 }

@@ -15,6 +15,7 @@ namespace WpsGoWifi
         GetDirection,
         SetDirection,
         LeaveApp,
-        EnterApp = 96
+        EnterApp = 96,
+        ComControl
     }
 }

@@ -6,6 +6,10 @@ namespace WpsGoWifi
     public enum Message
     {
         /// <summary>
+        /// A status reply carries no msgType.
+        /// </summary>
+        None = 0,
+        /// <summary>
         /// Implicit members count up from 100: HomeKey 101, DeviceInfo 102, Battery 103,
         /// SetLanguage 104.
         /// </summary>
@@ -51,19 +55,6 @@ namespace WpsGoWifi
         SVR_BOARDCAST
     }
 
-    internal enum PenRequestType
-    {
-        GetDeviceInfo = 100,
-        /// <summary>
-        /// Implicit value 101, one after GetDeviceInfo.
-        /// </summary>
-        GetBattery,
-        SetLanguage = 102,
-        SetHandDirection = 103,
-        Scan = 200,
-        ButtonPressed = 201,
-        PointerPressed = 202
-    }
 
     /// <summary>
     /// Serialized as the strings "Pen" or "APP".

@@ -742,5 +742,65 @@ namespace WpsGoWifi.Properties {
                 return ResourceManager.GetString("UpdateVersionText2", resourceCulture);
             }
         }
+        
+        public static string MsgTroubleConnect {
+            get {
+                return ResourceManager.GetString("MsgTroubleConnect", resourceCulture);
+            }
+        }
+        
+        public static string ToolTipClose {
+            get {
+                return ResourceManager.GetString("ToolTipClose", resourceCulture);
+            }
+        }
+        
+        public static string ToolTipAbout {
+            get {
+                return ResourceManager.GetString("ToolTipAbout", resourceCulture);
+            }
+        }
+        
+        public static string ToolTipSetting {
+            get {
+                return ResourceManager.GetString("ToolTipSetting", resourceCulture);
+            }
+        }
+        
+        public static string ToolTipBuffer {
+            get {
+                return ResourceManager.GetString("ToolTipBuffer", resourceCulture);
+            }
+        }
+        
+        public static string MenuTutorials {
+            get {
+                return ResourceManager.GetString("MenuTutorials", resourceCulture);
+            }
+        }
+        
+        public static string MenuClearSN {
+            get {
+                return ResourceManager.GetString("MenuClearSN", resourceCulture);
+            }
+        }
+        
+        public static string MenuClearSNTip {
+            get {
+                return ResourceManager.GetString("MenuClearSNTip", resourceCulture);
+            }
+        }
+        
+        public static string MenuSupport {
+            get {
+                return ResourceManager.GetString("MenuSupport", resourceCulture);
+            }
+        }
+        
+        public static string MenuAbout {
+            get {
+                return ResourceManager.GetString("MenuAbout", resourceCulture);
+            }
+        }
     }
 }
