@@ -22,7 +22,7 @@ namespace Apps.Tests
 
         static string[] WaitForLines(string file, int count)
         {
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 400; i++)
             {
                 if (File.Exists(file))
                 {
@@ -31,7 +31,7 @@ namespace Apps.Tests
                 }
                 Thread.Sleep(50);
             }
-            throw new TimeoutException(file);
+            throw new TimeoutException(file + (File.Exists(file) ? ": " + File.ReadAllText(file) : " missing") + " " + string.Join(",", Directory.GetFiles(Path.GetDirectoryName(file))));
         }
 
         [Fact]

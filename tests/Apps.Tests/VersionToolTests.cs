@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Apps.Tests
 {
+    [Collection("WorkingDirectory")]
     public class VersionToolTests
     {
         [Fact]
