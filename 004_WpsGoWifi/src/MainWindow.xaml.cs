@@ -35,6 +35,7 @@ namespace WpsGoWifi
     {
         private BufferWindow bufferWindow;
         private BaseConnectWindow connectWindow;
+        private bool deviceEventsAdded;
         private TutorialWindow tutorialWindow;
 
         // buffer窗口与主窗口距离
@@ -1388,8 +1389,19 @@ namespace WpsGoWifi
         private bool Connect(Window owner = null, bool onlyShowUI = false)
         {
             WriteLog(LOG_LEVEL.LL_SUB_FUNC, $"{nameof(Connect)}() ... enter");
-            // ShowDialog blocks until the connection window closes. Success is read after that.
-            connectWindow = new ComConnectWindow();
+            // The window follows the preferred way to reach the pen; with none yet, the user picks the
+            // device first, and no choice keeps USB COM. ShowDialog blocks until the connection
+            // window closes. Success is read after that.
+            var connectType = GlobalEvent.PreferredConnectType;
+            if (connectType == ConnectType.None)
+            {
+                var selectWindow = new DeviceSelectWindow { Owner = owner };
+                selectWindow.ShowDialog();
+                connectType = selectWindow.SelectedConnectType;
+            }
+            if (connectType == ConnectType.WpsGO) connectWindow = new WpsGoConnectWindow();
+            else if (connectType == ConnectType.WebSocket || connectType == ConnectType.ADB) connectWindow = new WpsWifiConnectWindow();
+            else connectWindow = new ComConnectWindow();
 
             if (owner != null)
             {
@@ -1423,6 +1435,11 @@ namespace WpsGoWifi
                     model = WpsGoClient.LastModel;
                 }
                 MatomoAnalytics.TrackConnect(model);
+                if (!deviceEventsAdded)
+                {
+                    deviceEventsAdded = true;
+                    AddDeviceEvents();
+                }
 
                 // usb com的时候，有些操作无法执行，例如查询语言
                 if (GlobalEvent.CurrentConnectType != ConnectType.UsbCom)

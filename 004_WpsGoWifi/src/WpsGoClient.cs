@@ -17,7 +17,7 @@ namespace WpsGoWifi
     /// </summary>
     class WpsGoClient
     {
-        private const string SERVER_URL = "wss://msg.hub.example/ExchangeHub";
+        private static string SERVER_URL => Properties.Settings.Default.HubUrl;
         private const int HEARTBEAT_INTERVAL_S = 20;
         private const int WAIT_MS = 100;
 

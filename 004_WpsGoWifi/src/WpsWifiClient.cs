@@ -19,7 +19,7 @@ namespace WpsGoWifi
     static class WpsWifiClient
     {
         #region Fields and Properties
-        private const string SERVER_URL = "wss://pc.wss.scanpen-relay.example";
+        private static string SERVER_URL => Properties.Settings.Default.RelayUrl;
         private const int HEARTBEAT_INTERVAL_S = 10;        // sec
         private const int WAIT_MS = 100;                    // ms
         private static WebSocket wsClient;

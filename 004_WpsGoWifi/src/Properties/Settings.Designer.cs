@@ -250,5 +250,35 @@ namespace WpsGoWifi.Properties {
                 this["IsSendWordNotTrimEnd"] = value;
             }
         }
+        
+        /// <summary>
+        /// The Wi-Fi relay that WpsWifiClient connects to.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("wss://pc.wss.scanpen-relay.example")]
+        public string RelayUrl {
+            get {
+                return ((string)(this["RelayUrl"]));
+            }
+            set {
+                this["RelayUrl"] = value;
+            }
+        }
+        
+        /// <summary>
+        /// The WPS Go message hub that WpsGoClient connects to.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("wss://msg.hub.example/ExchangeHub")]
+        public string HubUrl {
+            get {
+                return ((string)(this["HubUrl"]));
+            }
+            set {
+                this["HubUrl"] = value;
+            }
+        }
     }
 }
