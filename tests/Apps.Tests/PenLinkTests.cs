@@ -182,4 +182,100 @@ namespace Apps.Tests
             }
         }
     }
+
+    [Collection("Pen")]
+    public class WpsGoHubTests
+    {
+        /// <summary>Connects and asks to pair as WpsGoConnectWindow does; true when paired.</summary>
+        static bool ConnectAndPair(PenServer server, string penId)
+        {
+            AppSettings.Default.HubUrl = "wss://127.0.0.1:" + server.Port + "/ExchangeHub";
+            WpsGoClient.PenId = penId;
+            var connected = new TaskCompletionSource<bool>();
+            var paired = new TaskCompletionSource<bool>();
+            EventHandler onConnected = (s, e) => connected.TrySetResult(true);
+            EventHandler onPaired = (s, e) => paired.TrySetResult(true);
+            EventHandler onGone = (s, e) => paired.TrySetResult(false);
+            WpsGoClient.ServerConnected += onConnected;
+            WpsGoClient.Paired += onPaired;
+            WpsGoClient.PenDisconnected += onGone;
+            try
+            {
+                Assert.True(WpsGoClient.Connect());
+                Assert.True(WpsGoClient.RequestConnect().Result);
+                PenServer.Wait(connected);
+                Assert.True(WpsGoClient.RequestPair().Result);
+                return PenServer.Wait(paired);
+            }
+            finally
+            {
+                WpsGoClient.ServerConnected -= onConnected;
+                WpsGoClient.Paired -= onPaired;
+                WpsGoClient.PenDisconnected -= onGone;
+            }
+        }
+
+        [Fact]
+        public void PairsReadsThePenSetsItsLanguageAndReceivesItsScans()
+        {
+            using (var server = new PenServer())
+            {
+                var info = new TaskCompletionSource<WpsGoDeviceInfo>();
+                var battery = new TaskCompletionSource<int>();
+                var language = new TaskCompletionSource<int>();
+                var scan = new TaskCompletionSource<string>();
+                EventHandler<WpsGoDeviceInfo> onInfo = (s, e) => info.TrySetResult(e);
+                EventHandler<BatteryEventArgs> onBattery = (s, e) => battery.TrySetResult(e.Battery);
+                EventHandler<LanguageSetEventArgs> onLanguage = (s, e) => language.TrySetResult(e.LanguageId);
+                EventHandler<ScanEventArgs> onScan = (s, e) => scan.TrySetResult(e.Text);
+                WpsGoClient.DeviceInfo += onInfo;
+                WpsGoClient.Battery += onBattery;
+                WpsGoClient.LanguageSet += onLanguage;
+                WpsGoClient.PenScan += onScan;
+                try
+                {
+                    Assert.True(ConnectAndPair(server, "1234567890"));
+                    Assert.True(WpsGoClient.IsPenConnected);
+
+                    Assert.True(WpsGoClient.RequestDeviceInfo().Result);
+                    Assert.Equal("MSE100", PenServer.Wait(info).DeviceModel);
+                    Assert.Equal("2.1.80", WpsGoClient.LastFwVersion);
+
+                    Assert.True(WpsGoClient.RequestBattery().Result);
+                    Assert.Equal(80, PenServer.Wait(battery));
+
+                    Assert.True(WpsGoClient.RequestSetLanguage("ja", true).Result);
+                    Assert.Equal(918, PenServer.Wait(language));
+
+                    server.Tell("scan Hello");
+                    Assert.Equal("Hello ", PenServer.Wait(scan));
+                }
+                finally
+                {
+                    WpsGoClient.DeviceInfo -= onInfo;
+                    WpsGoClient.Battery -= onBattery;
+                    WpsGoClient.LanguageSet -= onLanguage;
+                    WpsGoClient.PenScan -= onScan;
+                    WpsGoClient.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void ARefusedPairingReportsThePenGone()
+        {
+            using (var server = new PenServer())
+            {
+                try
+                {
+                    Assert.False(ConnectAndPair(server, "0000000000"));
+                    Assert.False(WpsGoClient.IsPenConnected);
+                }
+                finally
+                {
+                    WpsGoClient.Close();
+                }
+            }
+        }
+    }
 }

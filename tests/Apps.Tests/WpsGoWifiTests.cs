@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using WpsGoWifi;
 using WpsGoWifi.Translate;
@@ -111,12 +112,13 @@ namespace Apps.Tests
     [Collection("WorkingDirectory")]
     public class AdbClientTests
     {
-        [Fact]
-        public void FindsThePenThroughAdbAndForwardsItsPort()
+        /// <summary>
+        /// Runs body in a folder where platform-tools\adb.exe is the adb stand-in. Mono looks the
+        /// name up with the backslash as a folder and runs it as one file name, so both are laid
+        /// down (by cp: MONO_IOMAP would map the backslash).
+        /// </summary>
+        static void WithAdbStandIn(Action body)
         {
-            // AdbClient starts platform-tools\adb.exe from the working folder, here the adb stand-in.
-            // Mono looks the name up with the backslash as a folder and runs it as one file name, so
-            // both are laid down (by cp: MONO_IOMAP would map the backslash).
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "AdbTest_" + Guid.NewGuid().ToString("N"))).FullName;
             string stub = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs", "adb");
             Process.Start(new ProcessStartInfo("sh", $"-c \"mkdir platform-tools && cp '{stub}' platform-tools/adb.exe && cp '{stub}' 'platform-tools\\adb.exe' && chmod +x platform-tools/adb.exe 'platform-tools\\adb.exe'\"") { UseShellExecute = false, WorkingDirectory = dir }).WaitForExit();
@@ -124,24 +126,94 @@ namespace Apps.Tests
             Directory.SetCurrentDirectory(dir);
             try
             {
-                AdbDevice pen = AdbClient.GetWpsWifiUsbDevice();
-                Assert.NotNull(pen);
-                Assert.Equal("366361234567890", pen.SerialNumber);
-                Assert.Equal(AdbState.device, pen.State);
-                Assert.Equal("MSE100", pen.Model);
-                Assert.Equal("1234567890", pen.GetPenIdWithoutRegion());
-                Assert.True(AdbClient.ForwardPort(pen.SerialNumber, 10071));
-
-                // a phone on the same bridge is not a pen
-                Assert.False(AdbDevice.Parse("366361234567890 device product:x model:Pixel device:y").IsWpsUsb());
-                Assert.Null(AdbDevice.Parse("* daemon started successfully"));
-                Assert.Null(AdbDevice.Parse("ABC unauthorized usb:1").Model);
+                body();
             }
             finally
             {
                 Directory.SetCurrentDirectory(old);
                 Directory.Delete(dir, true);
             }
+        }
+
+        [Fact]
+        public void FindsThePenThroughAdbConnectsToItsPortAndReceivesItsScans()
+        {
+            using (var server = new PenServer())
+            {
+                WithAdbStandIn(() =>
+                {
+                    AdbDevice pen = AdbClient.GetWpsWifiUsbDevice();
+                    Assert.NotNull(pen);
+                    Assert.Equal("366361234567890", pen.SerialNumber);
+                    Assert.Equal("1234567890", pen.GetPenIdWithoutRegion());
+                    Assert.True(AdbClient.ForwardPort(pen.SerialNumber, 10071));
+
+                    var info = new TaskCompletionSource<DeviceInfoEventArgs>();
+                    var scan = new TaskCompletionSource<string>();
+                    EventHandler<DeviceInfoEventArgs> onInfo = (s, e) => info.TrySetResult(e);
+                    EventHandler<ScanEventArgs> onScan = (s, e) => scan.TrySetResult(e.Text);
+                    UsbTcpClientManager.DeviceInfo += onInfo;
+                    UsbTcpClientManager.PenScan += onScan;
+                    try
+                    {
+                        UsbTcpClientManager.Uid = "U";
+                        // the stand-in listens on a free port instead of the forwarded 10071
+                        Assert.True(UsbTcpClientManager.ConnectAsync(pen, "127.0.0.1", server.AdbPort, 3000).Result);
+                        Assert.True(UsbTcpClientManager.RequestDeviceInfo());
+                        DeviceInfoEventArgs e = PenServer.Wait(info);
+                        Assert.Equal(Message.DeviceInfo, e.MsgType);
+                        Assert.Equal(ConnectType.ADB, e.From);
+                        Assert.Equal("MSE100", UsbTcpClientManager.LastModel);
+                        Assert.Equal("366361234567890", UsbTcpClientManager.LastSN);
+
+                        server.Tell("scan Hello");
+                        Assert.Equal("Hello ", PenServer.Wait(scan));
+                    }
+                    finally
+                    {
+                        UsbTcpClientManager.DeviceInfo -= onInfo;
+                        UsbTcpClientManager.PenScan -= onScan;
+                        UsbTcpClientManager.Close();
+                    }
+                });
+            }
+        }
+
+        [Fact]
+        public void ADroppedUsbLinkReportsThePenGone()
+        {
+            using (var server = new PenServer())
+            {
+                var gone = new TaskCompletionSource<PenErrorEventArgs>();
+                EventHandler<PenErrorEventArgs> onGone = (s, e) => gone.TrySetResult(e);
+                UsbTcpClientManager.PenDisconnected += onGone;
+                try
+                {
+                    Assert.True(UsbTcpClientManager.ConnectAsync(new AdbDevice { SerialNumber = "366361234567890" }, "127.0.0.1", server.AdbPort, 3000).Result);
+                    server.Tell("unplug");
+                    Assert.Equal(ConnectType.ADB, PenServer.Wait(gone).From);
+                    Assert.False(UsbTcpClientManager.IsConnected);
+                }
+                finally
+                {
+                    UsbTcpClientManager.PenDisconnected -= onGone;
+                    UsbTcpClientManager.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void OnlyAPenModelWithAPenSerialIsThePen()
+        {
+            Assert.False(AdbDevice.Parse("366361234567890 device product:x model:Pixel device:y").IsWpsUsb());
+            Assert.False(AdbDevice.Parse("123451234567890 device product:x model:MSE100 device:y").IsWpsUsb());
+            Assert.True(AdbDevice.Parse("368361234567890\tdevice usb:1 product:p model:MSE100 device:d").IsWpsUsb());
+            Assert.Null(AdbDevice.Parse("* daemon started successfully"));
+            Assert.Null(AdbDevice.Parse("List of devices attached"));
+            AdbDevice unauthorized = AdbDevice.Parse("366361234567890 unauthorized usb:1 model:MSE100");
+            Assert.Equal(AdbState.unauthorized, unauthorized.State);
+            Assert.False(unauthorized.IsWpsUsb());
+            Assert.Null(AdbDevice.Parse("36636123 device").GetPenIdWithoutRegion());
         }
     }
 }
