@@ -179,13 +179,12 @@ namespace WpsGoWifi
             switch (hk)
             {
                 case HardwareKeys.Enter:
-                    // Newline is added as Environment.NewLine, which is two characters, yet the
-                    // caret moves forward by one and so lands between CR and LF.
+                    // Newline is added as Environment.NewLine, and the caret moves past all of it.
                     action = () =>
                     {
                         // The caret position is read before Text is assigned, because assigning
                         // Text resets the caret.
-                        var pos2 = tbSourceText.CaretIndex + 1;
+                        var pos2 = tbSourceText.CaretIndex + Environment.NewLine.Length;
 
                         tbSourceText.Text = tbSourceText.Text.Insert(tbSourceText.CaretIndex, Environment.NewLine);
 
@@ -583,7 +582,7 @@ namespace WpsGoWifi
                 else
                 {
                     ShowResult(localResult, Properties.Resources.CopyrightBaidu);
-                    MatomoAnalytics.TrackDict(WPS_OP.Translate, WPS_DICT_TYPE.Google, sourceLangCode, targetLangCode);
+                    MatomoAnalytics.TrackDict(WPS_OP.Translate, WPS_DICT_TYPE.Baidu, sourceLangCode, targetLangCode);
                 }
             }
 

@@ -852,7 +852,7 @@ namespace WpsGoWifi
             else MainWindow.ActiveWindow = hWnd;
 
             WriteLog(LOG_LEVEL.LL_TRACE_LOG, "Show buffer window.");
-            if (bufferWindow == null)
+            if (bufferWindow == null || bufferWindow.IsClosed)
             {
                 this.Cursor = Cursors.Wait;
                 bufferWindow = new BufferWindow(currentLanguage) { Owner = this };

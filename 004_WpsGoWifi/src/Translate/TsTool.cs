@@ -70,8 +70,8 @@ namespace WpsGoWifi.Translate
                 // A native failure yields null, not the input, so callers must handle null.
                 return null;
             }
-            // Every successful conversion goes through the character and phrase corrections below.
-            return TsToolResultManager.CorrectWord(sb.ToString());
+            // The corrections below give traditional forms, so only a conversion to BIG5 gets them.
+            return toGB ? sb.ToString() : TsToolResultManager.CorrectWord(sb.ToString());
         }
 
         /// <summary>
