@@ -64,6 +64,14 @@ namespace Apps.Tests
                 Assert.Equal(code, Languages.OcrIdToLanguageCodeWpsGo(Languages.LanguageCodeToOcrIdWpsGo(code, true).ToString()));
             }
             Assert.Equal(new[] { 900, 901, 902, 918 }, new[] { "zh-CN", "zh-HK", "zh-TW", "ja" }.Select(c => Languages.LanguageCodeToOcrIdWpsGo(c, true)));
+
+            // the lists the splash screen builds, named from LangNames and coded through PPLangID
+            Languages.InitOcrLanguages(false);
+            Languages.InitLanguages();
+            Assert.Equal(new[] { "en", "ja", "ko", "zh-TW", "zh-CN" }, Languages.OcrLangs.Select(l => l.LanguageCode));
+            Assert.Equal(new[] { "English", "Japanese" }, Languages.OcrLangs.Take(2).Select(l => l.Name));
+            Assert.Contains(Languages.GoogleTranslateTargetLangs, l => l.LanguageCode == "fr" && l.Name == "French");
+            Assert.DoesNotContain(Languages.GoogleTranslateTargetLangs, l => l.Orientation != Orientation.Default);
         }
 
         [Fact]
