@@ -45,7 +45,7 @@ namespace Update.Tests
         {
             m_ID = id,
             m_Version = version,
-            m_ConsolePPUpdateExe = Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "ConsolePPUpdate.exe" : "ConsolePPUpdate"),
+            m_ConsolePPUpdateExe = UpdaterExe(),
             m_FilePath = Path.Combine(m_Root, "client") + Path.DirectorySeparatorChar
         };
 
@@ -118,7 +118,7 @@ namespace Update.Tests
 
         static int RunUpdater(string arg)
         {
-            var info = new ProcessStartInfo(NewUpdateExe(), "\"" + arg + "\"") { RedirectStandardOutput = true, UseShellExecute = false };
+            var info = new ProcessStartInfo(UpdaterExe(), "\"" + arg + "\"") { RedirectStandardOutput = true, UseShellExecute = false };
             using (var proc = Process.Start(info))
             {
                 string output = proc.StandardOutput.ReadToEnd();
@@ -127,6 +127,6 @@ namespace Update.Tests
             }
         }
 
-        static string NewUpdateExe() => Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "ConsolePPUpdate.exe" : "ConsolePPUpdate");
+        static string UpdaterExe() => Path.Combine(AppContext.BaseDirectory, OperatingSystem.IsWindows() ? "ConsolePPUpdate.exe" : "ConsolePPUpdate");
     }
 }
