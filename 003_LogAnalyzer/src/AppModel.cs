@@ -26,16 +26,14 @@ namespace LogAnalyzer
     public static class AppNames
     {
         /// <summary>
-        /// The order is fixed: the first three are the apps that AskForRestart names and keep their
-        /// log level under a ProjectList subkey; then Scan2PC, whose logs 004's Logger writes to
-        /// LocalAppData\ExampleVendor\Scan2PC\Log\.
+        /// The order is fixed: the three apps that AskForRestart names and that keep their log
+        /// level under a ProjectList subkey.
         /// </summary>
         public static readonly IList<AppModel> All = new List<AppModel>
         {
             new AppModel { DisplayName = "WorldCard", RegistryName = "WorldCard", LogDirectory = "WorldCard", InstallShellDirectory = "WorldCard", HasIscan = true },
             new AppModel { DisplayName = "WorldCard Cloud", RegistryName = "WorldcardCloud", LogDirectory = "WorldcardCloud", InstallShellDirectory = "WorldcardCloud", HasIscan = true },
             new AppModel { DisplayName = "WorldCard Team", RegistryName = "WorldCardTeam", LogDirectory = "WorldCardTeam", InstallShellDirectory = "WorldCardTeam", HasIscan = true, HasSalesforce = true },
-            new AppModel { DisplayName = "Scan2PC", RegistryName = "Scan2PC", LogDirectory = @"..\ExampleVendor\Scan2PC", InstallShellDirectory = "Scan2PC" },
         }.AsReadOnly();
     }
 }
