@@ -35,7 +35,6 @@ namespace WpsGoWifi
     {
         private BufferWindow bufferWindow;
         private BaseConnectWindow connectWindow;
-        private bool deviceEventsAdded;
         private TutorialWindow tutorialWindow;
 
         // buffer窗口与主窗口距离
@@ -172,12 +171,8 @@ namespace WpsGoWifi
                 battery.Visibility = Visibility.Hidden;
                 miClearSN.Visibility = Visibility.Hidden;
 
-                UsbComClientManager.DeviceRemoved += UsbComClientManager_DeviceRemoved;
-                UsbComClientManager.AppEntered += UsbComClientManager_DeviceAdded;
-                UsbComClientManager.AppLeft += UsbComClientManager_DeviceRemoved;
-                UsbComClientManager.ButtonPressed += WpsGoClient_ButtonPressed;
-                UsbComClientManager.PenScan += WpsWifiClient_PenScan;
-                TeachEnterAppWindow.AppEntered += UsbComClientManager_DeviceAdded;
+                // Also when the start did not connect: a pen plugged in later connects by itself.
+                AddDeviceEvents();
                 try
                 {
                     // The first callback runs on suspend: it closes the COM link and puts the bar
@@ -1413,6 +1408,12 @@ namespace WpsGoWifi
             connectWindow.ShowDialog();
             var success = connectWindow.Success;
             connectWindow = null;
+            // UsbComClientManager.Connect records USB COM as preferred even when no port opened;
+            // after a chooser closed without a choice, the next connect asks again.
+            if (!success && connectType == ConnectType.None)
+            {
+                GlobalEvent.PreferredConnectType = ConnectType.None;
+            }
             WriteLog(LOG_LEVEL.LL_SUB_FUNC, $"{nameof(Connect)}() ... success: {success}");
 
             if (success)
@@ -1435,10 +1436,15 @@ namespace WpsGoWifi
                     model = WpsGoClient.LastModel;
                 }
                 MatomoAnalytics.TrackConnect(model);
-                if (!deviceEventsAdded)
+                AddDeviceEvents();
+
+                // Undoes the disconnected look. The constructor connects before
+                // InitializeComponent, when the bar's controls do not exist yet.
+                if (btnFAQ != null)
                 {
-                    deviceEventsAdded = true;
-                    AddDeviceEvents();
+                    cbSourceLang.Visibility = Visibility.Visible;
+                    battery.Visibility = GlobalEvent.CurrentConnectType == ConnectType.UsbCom ? Visibility.Hidden : Visibility.Visible;
+                    this.btnFAQ.Visibility = Visibility.Hidden;
                 }
 
                 // usb com的时候，有些操作无法执行，例如查询语言
@@ -1481,9 +1487,10 @@ namespace WpsGoWifi
 
         private void AddDeviceEvents()
         {
-            // PreferredConnectType chooses which client events are attached. UsbCom events are
-            // attached in the constructor instead.
-            if (GlobalEvent.PreferredConnectType == ConnectType.WpsGO)
+            // Detached first, so a later connect attaches every handler once. The route in use
+            // chooses which client events are attached.
+            RemoveDeviceEvents();
+            if (GlobalEvent.CurrentConnectType == ConnectType.WpsGO)
             {
                 WpsGoClient.ServerDisconnected += WpsWifiClient_ServerDisconnected;
                 WpsGoClient.PenDisconnected += WpsWifiClient_PenDisconnected;
@@ -1492,7 +1499,7 @@ namespace WpsGoWifi
                 WpsGoClient.Battery += WpsGoClient_Battery;
                 WpsGoClient.LanguageSet += WpsGoClient_LanguageSet;
             }
-            else if (GlobalEvent.PreferredConnectType != ConnectType.UsbCom)
+            else if (GlobalEvent.CurrentConnectType == ConnectType.WebSocket)
             {
                 WpsWifiClient.ServerDisconnected += WpsWifiClient_ServerDisconnected;
                 WpsWifiClient.PenDisconnected += WpsWifiClient_PenDisconnected;
@@ -1500,12 +1507,23 @@ namespace WpsGoWifi
                 WpsWifiClient.ButtonPressed += WpsWifiClient_ButtonPressed;
                 WpsWifiClient.DeviceInfo += WpsWifiClient_DeviceInfo;
                 WpsWifiClient.BatteryLow += WpsWifiClient_BatteryLow;
-
+            }
+            else if (GlobalEvent.CurrentConnectType == ConnectType.ADB)
+            {
                 UsbTcpClientManager.PenDisconnected += WpsWifiClient_PenDisconnected;
                 UsbTcpClientManager.PenScan += WpsWifiClient_PenScan;
                 UsbTcpClientManager.ButtonPressed += WpsWifiClient_ButtonPressed;
                 UsbTcpClientManager.DeviceInfo += WpsWifiClient_DeviceInfo;
                 UsbTcpClientManager.BatteryLow += WpsWifiClient_BatteryLow;
+            }
+            else if (GlobalEvent.CurrentConnectType == ConnectType.UsbCom)
+            {
+                UsbComClientManager.DeviceRemoved += UsbComClientManager_DeviceRemoved;
+                UsbComClientManager.AppEntered += UsbComClientManager_DeviceAdded;
+                UsbComClientManager.AppLeft += UsbComClientManager_DeviceRemoved;
+                UsbComClientManager.ButtonPressed += WpsGoClient_ButtonPressed;
+                UsbComClientManager.PenScan += WpsWifiClient_PenScan;
+                TeachEnterAppWindow.AppEntered += UsbComClientManager_DeviceAdded;
             }
 
             GlobalEvent.OnAskReconnect += GlobalEvent_OnAskReconnect;
