@@ -85,7 +85,7 @@ namespace WpsGoWifi
             cbTargetLang.ItemsSource = targetLangages = Languages.TargetTranslateLangs;
 
             // 强制加载必要组件, 开启 log
-            var LogLevel = Logger.GetLogLevel() >= LOG_LEVEL.LL_DEBUG;
+            var LogLevel = Logger.GetLogLevel() >= LOG_LEVEL.LL_SUB_FUNC;
             GoogleTranslate.Init(LogLevel);
             Baidu.Init(LogLevel);
 

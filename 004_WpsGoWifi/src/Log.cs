@@ -19,10 +19,7 @@ namespace WpsGoWifi
         LL_NORMAL_LOG    = 3,                           //記錄動作(例用戶端丟了一個結束訊息)
         LL_SUB_FUNC      = 4,                           //子功能內部程式記錄
         LL_TRACE_LOG     = 5,                           //子功能內部程式追蹤記錄
-        LL_FORCE         = 0,                           //always written, whatever the level
-        LL_ERROR         = LL_ERROR_LOG,
-        ERROR            = LL_ERROR_LOG,
-        LL_DEBUG         = LL_SUB_FUNC                  //the most detail the registry level allows
+        LL_FORCE         = 0                            //always written, whatever the level
     };
 
     /// <summary>

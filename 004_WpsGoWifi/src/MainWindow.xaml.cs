@@ -851,6 +851,7 @@ namespace WpsGoWifi
             {
                 this.Cursor = Cursors.Wait;
                 bufferWindow = new BufferWindow(currentLanguage) { Owner = this };
+                bufferWindow.Closed += BufferWindow_Closed;
                 this.Cursor = Cursors.Arrow;
             }
 
@@ -898,6 +899,15 @@ namespace WpsGoWifi
                 bufferWindow.BeginAnimation(OpacityProperty, anim);
                 toggleBuffer.IsEnabled = false;
             }
+        }
+
+        private void BufferWindow_Closed(object sender, EventArgs e)
+        {
+            // Closed by its X, the buffer is shown closed, so one click opens it again. There is
+            // no window left to fade out.
+            toggleBuffer.Unchecked -= ToggleBuffer_OnUnchecked;
+            toggleBuffer.IsChecked = false;
+            toggleBuffer.Unchecked += ToggleBuffer_OnUnchecked;
         }
 
         private void AnimFadeIn_Completed(object sender, EventArgs e)

@@ -59,6 +59,22 @@ namespace Apps.Tests
         }
 
         [Fact]
+        public void ScanToPcErrorLinesAreEntriesOfTheirOwn()
+        {
+            // 004's Logger writes the files this window imports; an entry starts only at a
+            // "(LL_X_Y)" level name. Both levels are written at any registry level.
+            string module = "ParseTest" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            WpsGoWifi.Logger.WriteLog(module, WpsGoWifi.LOG_LEVEL.LL_ERROR_LOG, "send failed");
+            WpsGoWifi.Logger.WriteLog(module, WpsGoWifi.LOG_LEVEL.LL_SERIOUS_ERROR, "gave up");
+            string file = WpsGoWifi.Logger.GetLogPath() + module + DateTime.Now.ToString("yyyyMMdd") + ".log";
+            var log = new LogFile(file);
+            Assert.True(log.Parse());
+            File.Delete(file);
+            Assert.Equal(new[] { "send failed", "gave up" }, log.logList.Select(l => l.logContent));
+            Assert.Equal(LOG_LEVEL.LL_SERIOUS_ERROR, log.logList[1].logLevel);
+        }
+
+        [Fact]
         public void ShortFormatLinesTakeTheirDateFromTheFile()
         {
             string file = m_Dir + "Tool.log";

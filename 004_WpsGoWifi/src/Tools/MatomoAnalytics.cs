@@ -319,8 +319,8 @@ namespace WpsGoWifi.Tools
                 return;
             }
             
-            // The level is prefixed to the message, for example ERROR with "Timeout" gives
-            // "ERROR/Timeout". A null title becomes empty so that the worker's three-string null
+            // The level is prefixed to the message, for example LL_ERROR_LOG with "Timeout" gives
+            // "LL_ERROR_LOG/Timeout". A null title becomes empty so that the worker's three-string null
             // check passes.
             TrySendError(moduleName, logLevel.ToString() + '/' + errorMessage, string.IsNullOrEmpty(title) ? string.Empty : title);
         }
@@ -608,7 +608,7 @@ namespace WpsGoWifi.Tools
             }
             catch (Exception ex)
             {
-                Logger.WriteLog(@"Matomo", LOG_LEVEL.ERROR, @"DaliyUse fail: " + ex);
+                Logger.WriteLog(@"Matomo", LOG_LEVEL.LL_ERROR_LOG, @"DaliyUse fail: " + ex);
             }
         }
 

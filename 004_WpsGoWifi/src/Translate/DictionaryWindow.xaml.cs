@@ -114,7 +114,7 @@ namespace WpsGoWifi.Translate
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR, "Failed to recover TTS dictionary text. " + ex);
+                    Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR_LOG, "Failed to recover TTS dictionary text. " + ex);
                 }
 
                 if (string.IsNullOrEmpty(text))
@@ -156,7 +156,7 @@ namespace WpsGoWifi.Translate
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR, "Failed to init webview2: " + ex);
+                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR_LOG, "Failed to init webview2: " + ex);
             }
         }
 
@@ -176,7 +176,7 @@ namespace WpsGoWifi.Translate
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR, "Failed to set webview2 data: " + ex);
+                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR_LOG, "Failed to set webview2 data: " + ex);
                 MessageBox.Show(this, Properties.Resources.MsgWebviewNotFound, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 return false;
             }
@@ -347,7 +347,7 @@ namespace WpsGoWifi.Translate
             }
             catch (Exception ex)
             {
-                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR, "BaiduWaitTimer_Tick() error: " + ex);
+                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR_LOG, "BaiduWaitTimer_Tick() error: " + ex);
             }
         }
 
@@ -372,7 +372,7 @@ namespace WpsGoWifi.Translate
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR, "Baidu_UrlCallback() error: " + ex);
+                    Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR_LOG, "Baidu_UrlCallback() error: " + ex);
                 }
             }
         }
@@ -764,7 +764,7 @@ var waittimer = setInterval(function() {
             {
                 Console.WriteLine(ex);
                 MessageBox.Show(FindOwner(), "Navigate error: " + ex);
-                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR, "Navigate error: " + ex);
+                Logger.WriteLog("Dictionary", LOG_LEVEL.LL_ERROR_LOG, "Navigate error: " + ex);
             }
         }
         
