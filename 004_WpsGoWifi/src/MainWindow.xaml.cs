@@ -78,7 +78,7 @@ namespace WpsGoWifi
         private const int WM_DPICHANGED = 0x02E0;
         private BackgroundWorker disconnectWorker;
 
-        private static bool IsConnected
+        internal static bool IsConnected
         {
             get
             {

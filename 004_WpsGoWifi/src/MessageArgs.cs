@@ -68,5 +68,6 @@ namespace WpsGoWifi
         public string devId;
         public int electric;
         public int scanLang;
+        public bool direction;
     }
 }

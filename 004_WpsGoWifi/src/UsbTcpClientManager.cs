@@ -78,6 +78,11 @@ namespace WpsGoWifi
             return SendRequest(Packet.CreateScanLanguagePacket(Uid, device?.SerialNumber, ocrId));
         }
 
+        public static bool RequestSetDirection(bool isRightHand)
+        {
+            return SendRequest(Packet.CreateDirectionPacket(Uid, device?.SerialNumber, isRightHand));
+        }
+
         public static void StopHeartbeat()
         {
             heartBeatTimer?.Change(Timeout.Infinite, Timeout.Infinite);

@@ -111,6 +111,7 @@ namespace Apps.Tests
                 var info = new TaskCompletionSource<DeviceInfoEventArgs>();
                 var battery = new TaskCompletionSource<DeviceInfoEventArgs>();
                 var language = new TaskCompletionSource<DeviceInfoEventArgs>();
+                var hand = new TaskCompletionSource<DeviceInfoEventArgs>();
                 var scan = new TaskCompletionSource<string>();
                 var button = new TaskCompletionSource<int>();
                 EventHandler<DeviceInfoEventArgs> onInfo = (s, e) =>
@@ -118,6 +119,7 @@ namespace Apps.Tests
                     if (e.MsgType == Message.DeviceInfo) info.TrySetResult(e);
                     else if (e.MsgType == Message.Battery) battery.TrySetResult(e);
                     else if (e.MsgType == Message.SetLanguage) language.TrySetResult(e);
+                    else if (e.MsgType == Message.SetDirection) hand.TrySetResult(e);
                 };
                 EventHandler<ScanEventArgs> onScan = (s, e) => scan.TrySetResult(e.Text);
                 EventHandler<ButtonEventArgs> onButton = (s, e) => button.TrySetResult(e.ButtonId);
@@ -139,6 +141,10 @@ namespace Apps.Tests
                     Assert.True(WpsWifiClient.RequestSetLanguage("ja", false).Result);
                     Assert.Equal(18, PenServer.Wait(language).Info.scanLang);
                     Assert.True(WpsWifiClient.IsPenConnected);
+
+                    // the stand-in's pen starts right-handed
+                    Assert.True(WpsWifiClient.RequestSetDirection(false).Result);
+                    Assert.False(PenServer.Wait(hand).Info.direction);
 
                     server.Tell("scan Hello");
                     Assert.Equal("Hello ", PenServer.Wait(scan));
@@ -223,14 +229,17 @@ namespace Apps.Tests
                 var info = new TaskCompletionSource<WpsGoDeviceInfo>();
                 var battery = new TaskCompletionSource<int>();
                 var language = new TaskCompletionSource<int>();
+                var rightHand = new TaskCompletionSource<bool>();
                 var scan = new TaskCompletionSource<string>();
                 EventHandler<WpsGoDeviceInfo> onInfo = (s, e) => info.TrySetResult(e);
                 EventHandler<BatteryEventArgs> onBattery = (s, e) => battery.TrySetResult(e.Battery);
                 EventHandler<LanguageSetEventArgs> onLanguage = (s, e) => language.TrySetResult(e.LanguageId);
+                EventHandler<BoolEventArgs> onHand = (s, e) => rightHand.TrySetResult(e.Value);
                 EventHandler<ScanEventArgs> onScan = (s, e) => scan.TrySetResult(e.Text);
                 WpsGoClient.DeviceInfo += onInfo;
                 WpsGoClient.Battery += onBattery;
                 WpsGoClient.LanguageSet += onLanguage;
+                WpsGoClient.HandDirectionSet += onHand;
                 WpsGoClient.PenScan += onScan;
                 try
                 {
@@ -247,6 +256,9 @@ namespace Apps.Tests
                     Assert.True(WpsGoClient.RequestSetLanguage("ja", true).Result);
                     Assert.Equal(918, PenServer.Wait(language));
 
+                    Assert.True(WpsGoClient.RequestSetDirection(false).Result);
+                    Assert.False(PenServer.Wait(rightHand));
+
                     server.Tell("scan Hello");
                     Assert.Equal("Hello ", PenServer.Wait(scan));
                 }
@@ -255,6 +267,7 @@ namespace Apps.Tests
                     WpsGoClient.DeviceInfo -= onInfo;
                     WpsGoClient.Battery -= onBattery;
                     WpsGoClient.LanguageSet -= onLanguage;
+                    WpsGoClient.HandDirectionSet -= onHand;
                     WpsGoClient.PenScan -= onScan;
                     WpsGoClient.Close();
                 }

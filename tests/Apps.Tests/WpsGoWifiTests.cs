@@ -157,8 +157,9 @@ namespace Apps.Tests
                     Assert.True(AdbClient.ForwardPort(pen.SerialNumber, 10071));
 
                     var info = new TaskCompletionSource<DeviceInfoEventArgs>();
+                    var hand = new TaskCompletionSource<DeviceInfoEventArgs>();
                     var scan = new TaskCompletionSource<string>();
-                    EventHandler<DeviceInfoEventArgs> onInfo = (s, e) => info.TrySetResult(e);
+                    EventHandler<DeviceInfoEventArgs> onInfo = (s, e) => (e.MsgType == Message.SetDirection ? hand : info).TrySetResult(e);
                     EventHandler<ScanEventArgs> onScan = (s, e) => scan.TrySetResult(e.Text);
                     UsbTcpClientManager.DeviceInfo += onInfo;
                     UsbTcpClientManager.PenScan += onScan;
@@ -173,6 +174,9 @@ namespace Apps.Tests
                         Assert.Equal(ConnectType.ADB, e.From);
                         Assert.Equal("MSE100", UsbTcpClientManager.LastModel);
                         Assert.Equal("366361234567890", UsbTcpClientManager.LastSN);
+
+                        Assert.True(UsbTcpClientManager.RequestSetDirection(false));
+                        Assert.False(PenServer.Wait(hand).Info.direction);
 
                         server.Tell("scan Hello");
                         Assert.Equal("Hello ", PenServer.Wait(scan));
