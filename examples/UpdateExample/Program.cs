@@ -39,11 +39,12 @@ class Program
         };
         int rc = update.Start(update.m_ID + "_" + update.m_Version);
         Console.WriteLine("Start returned " + rc);
-        if (rc == 1)
+        // A final code is the updater's last word: it ends by itself, and is stopped only when
+        // none comes in time.
+        if (rc == 1 && !done.WaitOne(TimeSpan.FromMinutes(2)))
         {
-            done.WaitOne(TimeSpan.FromMinutes(2));
+            update.Stop();
         }
-        update.Stop();
         return 0;
     }
 }

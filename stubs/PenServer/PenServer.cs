@@ -6,7 +6,10 @@
 //     the relay's packets with the body wrapped as {"content": "<json>"}.
 // One pen stands behind all three and answers from its own state (model, firmware, serial,
 // battery, scan language, hand). Lines on standard input tell it what to do:
-//   scan TEXT | button N | unplug (the pen goes away, its USB link drops) | plug
+//   scan TEXT | button N | battery N (the level it reports from then on; falling to LowBattery it
+//   warns over the relay and the USB link) | unplug (the pen goes away: its USB link and port
+//   close, the relay unbinds, the hub reports DEVICE_DISCONNECTED) | plug (the hub reports
+//   DEVICE_CONNECTED)
 // Usage: PenServer [--port 8443] [--adb-port 10071]; it prints "ready" once listening.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -31,6 +34,7 @@ class Pen
     public string Model = "MSE100";
     public string Firmware = "2.1.80";
     public string AppVersion = "1.0.5";
+    public const int LowBattery = 20;
     public int Battery = 80;
     public int ScanLang = 3;
     public bool RightHand = true;
@@ -40,9 +44,25 @@ class Pen
     public event Action<string>? Scanned;
     public event Action<int>? ButtonPressed;
     public event Action? Unplugged;
+    public event Action? Plugged;
+    public event Action? BatteryLow;
 
     public void Scan(string text) => Scanned?.Invoke(text);
     public void PressButton(int id) => ButtonPressed?.Invoke(id);
+
+    public void SetBattery(int level)
+    {
+        bool falls = Battery > LowBattery && level <= LowBattery;
+        Battery = level;
+        if (falls)
+            BatteryLow?.Invoke();
+    }
+
+    public void Plug()
+    {
+        Present = true;
+        Plugged?.Invoke();
+    }
 
     public void Unplug()
     {
@@ -78,12 +98,34 @@ static class Program
         while ((line = Console.ReadLine()) != null)
         {
             string[] parts = line.Split(' ', 2);
+            string arg = parts.Length > 1 ? parts[1] : "";
             switch (parts[0])
             {
-                case "scan": ThePen.Scan(parts.Length > 1 ? parts[1] : ""); break;
-                case "button": ThePen.PressButton(int.Parse(parts[1])); break;
-                case "unplug": ThePen.Unplug(); break;
-                case "plug": ThePen.Present = true; break;
+                case "scan": ThePen.Scan(arg); break;
+                case "button":
+                    if (int.TryParse(arg, out int id))
+                        ThePen.PressButton(id);
+                    break;
+                case "battery":
+                    if (int.TryParse(arg, out int level))
+                        ThePen.SetBattery(level);
+                    break;
+                case "unplug":
+                    if (ThePen.Present)
+                    {
+                        // An unplugged pen's port takes no connection, which the adb stand-in checks.
+                        adb.Stop();
+                        ThePen.Unplug();
+                    }
+                    break;
+                case "plug":
+                    if (!ThePen.Present)
+                    {
+                        adb.Start();
+                        _ = Task.Run(() => AcceptUsb(adb));
+                        ThePen.Plug();
+                    }
+                    break;
             }
         }
         adb.Stop();
@@ -122,11 +164,6 @@ static class Program
             TcpClient client;
             try { client = await listener.AcceptTcpClientAsync(); }
             catch (Exception) { return; }
-            if (!ThePen.Present)
-            {
-                client.Close();
-                continue;
-            }
             _ = Task.Run(() => new UsbSession(client, ThePen).Run());
         }
     }
@@ -190,6 +227,9 @@ abstract class WebSocketSession
     {
         Pen.Scanned += OnScan;
         Pen.ButtonPressed += OnButton;
+        Pen.Unplugged += OnUnplug;
+        Pen.Plugged += OnPlug;
+        Pen.BatteryLow += OnBatteryLow;
         try
         {
             var buffer = new byte[8192];
@@ -216,12 +256,18 @@ abstract class WebSocketSession
         {
             Pen.Scanned -= OnScan;
             Pen.ButtonPressed -= OnButton;
+            Pen.Unplugged -= OnUnplug;
+            Pen.Plugged -= OnPlug;
+            Pen.BatteryLow -= OnBatteryLow;
         }
     }
 
     protected abstract Task Handle(JsonNode request);
     protected abstract void OnScan(string text);
     protected abstract void OnButton(int id);
+    protected virtual void OnUnplug() { }
+    protected virtual void OnPlug() { }
+    protected virtual void OnBatteryLow() { }
 
     protected async Task Send(string json)
     {
@@ -298,6 +344,22 @@ class RelaySession : WebSocketSession
         // The relay carries only the home key.
         if (boundPen != null)
             _ = Send(PenReplies.Message(Pen, 101, new JsonObject(), 0));
+    }
+
+    /// <summary>The pen is gone: the relay unbinds it.</summary>
+    protected override void OnUnplug()
+    {
+        string? penid = boundPen;
+        boundPen = null;
+        if (penid != null)
+            _ = Send(PenReplies.Frame(34, 0, new JsonObject { ["penid"] = penid, ["code"] = 9002 }));
+    }
+
+    /// <summary>The low battery warning is SetUiLanguage's type with no text.</summary>
+    protected override void OnBatteryLow()
+    {
+        if (boundPen != null)
+            _ = Send(PenReplies.Message(Pen, 108, null, 0));
     }
 }
 
@@ -387,6 +449,23 @@ class HubSession : WebSocketSession
         return Send(new JsonObject { ["Command"] = "SVR_BOARDCAST", ["ConnectionID"] = connectionId, ["Code"] = "APP_DATA_FROM_DEVICE", ["Data"] = data }.ToJsonString());
     }
 
+    Task Notice(string code)
+    {
+        return Send(new JsonObject { ["Command"] = "SVR_BOARDCAST", ["ConnectionID"] = connectionId, ["Code"] = code, ["DeviceId"] = Pen.PenId }.ToJsonString());
+    }
+
+    protected override void OnUnplug()
+    {
+        if (paired)
+            _ = Notice("DEVICE_DISCONNECTED");
+    }
+
+    protected override void OnPlug()
+    {
+        if (paired)
+            _ = Notice("DEVICE_CONNECTED");
+    }
+
     protected override void OnScan(string text)
     {
         if (paired)
@@ -419,6 +498,7 @@ class UsbSession
     {
         pen.Scanned += OnScan;
         pen.ButtonPressed += OnButton;
+        pen.BatteryLow += OnBatteryLow;
         pen.Unplugged += client.Close;
         try
         {
@@ -439,6 +519,7 @@ class UsbSession
         {
             pen.Scanned -= OnScan;
             pen.ButtonPressed -= OnButton;
+            pen.BatteryLow -= OnBatteryLow;
             pen.Unplugged -= client.Close;
             client.Close();
         }
@@ -485,6 +566,8 @@ class UsbSession
     void OnScan(string text) => Send(PenReplies.Message(pen, 100, new JsonObject { ["scanBody"] = text }, 0));
 
     void OnButton(int id) => Send(PenReplies.Message(pen, 101, new JsonObject(), 0));
+
+    void OnBatteryLow() => Send(PenReplies.Message(pen, 108, null, 0));
 
     void Send(string json)
     {

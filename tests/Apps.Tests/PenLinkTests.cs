@@ -114,6 +114,7 @@ namespace Apps.Tests
                 var hand = new TaskCompletionSource<DeviceInfoEventArgs>();
                 var scan = new TaskCompletionSource<string>();
                 var button = new TaskCompletionSource<int>();
+                var low = new TaskCompletionSource<bool>();
                 EventHandler<DeviceInfoEventArgs> onInfo = (s, e) =>
                 {
                     if (e.MsgType == Message.DeviceInfo) info.TrySetResult(e);
@@ -123,9 +124,11 @@ namespace Apps.Tests
                 };
                 EventHandler<ScanEventArgs> onScan = (s, e) => scan.TrySetResult(e.Text);
                 EventHandler<ButtonEventArgs> onButton = (s, e) => button.TrySetResult(e.ButtonId);
+                EventHandler onLow = (s, e) => low.TrySetResult(true);
                 WpsWifiClient.DeviceInfo += onInfo;
                 WpsWifiClient.PenScan += onScan;
                 WpsWifiClient.ButtonPressed += onButton;
+                WpsWifiClient.BatteryLow += onLow;
                 try
                 {
                     Assert.True(WpsWifiClient.RequestDeviceInfo().Result);
@@ -150,29 +153,35 @@ namespace Apps.Tests
                     Assert.Equal("Hello ", PenServer.Wait(scan));
                     server.Tell("button 1");
                     Assert.Equal(101, PenServer.Wait(button));
+                    server.Tell("battery 15");
+                    PenServer.Wait(low);
                 }
                 finally
                 {
                     WpsWifiClient.DeviceInfo -= onInfo;
                     WpsWifiClient.PenScan -= onScan;
                     WpsWifiClient.ButtonPressed -= onButton;
+                    WpsWifiClient.BatteryLow -= onLow;
                     WpsWifiClient.Close();
                 }
             }
         }
 
         [Fact]
-        public void ARelayReplyWithCode9002ReportsThePenGone()
+        public void AnUnbindAndARelayReplyWithCode9002ReportThePenGone()
         {
             using (var server = new PenServer())
             {
                 ConnectAndBind(server);
+                var unbound = new TaskCompletionSource<PenErrorEventArgs>();
                 var gone = new TaskCompletionSource<PenErrorEventArgs>();
-                EventHandler<PenErrorEventArgs> onGone = (s, e) => gone.TrySetResult(e);
+                EventHandler<PenErrorEventArgs> onGone = (s, e) => (e.Cmd == Command.UnBind ? unbound : gone).TrySetResult(e);
                 WpsWifiClient.PenDisconnected += onGone;
                 try
                 {
+                    // the relay unbinds the pen as it goes
                     server.Tell("unplug");
+                    Assert.Equal(ResponseCode.Disconnected, PenServer.Wait(unbound).Code);
                     Assert.True(WpsWifiClient.RequestDeviceInfo().Result);
                     PenErrorEventArgs e = PenServer.Wait(gone);
                     Assert.Equal(Command.Message, e.Cmd);
@@ -231,6 +240,7 @@ namespace Apps.Tests
                 var language = new TaskCompletionSource<int>();
                 var rightHand = new TaskCompletionSource<bool>();
                 var scan = new TaskCompletionSource<string>();
+                var gone = new TaskCompletionSource<bool>();
                 EventHandler<WpsGoDeviceInfo> onInfo = (s, e) => info.TrySetResult(e);
                 EventHandler<BatteryEventArgs> onBattery = (s, e) => battery.TrySetResult(e.Battery);
                 EventHandler<LanguageSetEventArgs> onLanguage = (s, e) => language.TrySetResult(e.LanguageId);
@@ -261,6 +271,14 @@ namespace Apps.Tests
 
                     server.Tell("scan Hello");
                     Assert.Equal("Hello ", PenServer.Wait(scan));
+
+                    // the hub's notice, well before the 20 s heartbeat would find the pen gone
+                    EventHandler onGone = (s, e) => gone.TrySetResult(true);
+                    WpsGoClient.PenDisconnected += onGone;
+                    server.Tell("unplug");
+                    Assert.True(gone.Task.Wait(TimeSpan.FromSeconds(5)), "unplug not seen");
+                    WpsGoClient.PenDisconnected -= onGone;
+                    Assert.False(WpsGoClient.IsPenConnected);
                 }
                 finally
                 {

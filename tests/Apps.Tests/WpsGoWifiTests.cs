@@ -148,6 +148,8 @@ namespace Apps.Tests
         {
             using (var server = new PenServer())
             {
+                // where the adb stand-in finds the pen's port
+                Environment.SetEnvironmentVariable("FAKE_ADB_PEN_PORT", server.AdbPort.ToString());
                 WithAdbStandIn(() =>
                 {
                     AdbDevice pen = AdbClient.GetWpsWifiUsbDevice();
