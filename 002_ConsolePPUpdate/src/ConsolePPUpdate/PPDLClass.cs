@@ -189,36 +189,49 @@ namespace ConsolePPUpdate
 	        {
 		        fileStream = new FileStream( sDestinationPath, System.IO.FileMode.Create , FileAccess.Write, FileShare.ReadWrite);
 	        }
-	        
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(sSourceURL);
-            request.KeepAlive = true;// Connection: Keep-Alive
-	        request.UserAgent = "Mozilla/5.0 (Windows NT 6.3; WOW64; rv:36.0) Gecko/20100101 Firefox/36.0";
-            if (startPoint > 0)
+            try
             {
-                request.AddRange((int)startPoint);
-            }
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            Stream stream = response.GetResponseStream();
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(sSourceURL);
+                request.KeepAlive = true;// Connection: Keep-Alive
+                request.UserAgent = "Mozilla/5.0 (Windows NT 6.3; WOW64; rv:36.0) Gecko/20100101 Firefox/36.0";
+                if (startPoint > 0)
+                {
+                    request.AddRange(startPoint);
+                }
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream stream = response.GetResponseStream())
+                {
+                    if (startPoint > 0 && response.StatusCode != HttpStatusCode.PartialContent)
+                    {
+                        // The server sent the whole file, not the rest of it: write it from the start.
+                        fileStream.Dispose();
+                        fileStream = new FileStream( sDestinationPath, System.IO.FileMode.Create , FileAccess.Write, FileShare.ReadWrite);
+                    }
 
-            int iRead;
-            byte[] buffer = new byte[bufferSize];
-            Int32 iThreadEndFlag = 0;
-            while ((iRead = stream.Read(buffer, 0, buffer.Length)) > 0)
-            {
-                  if ( iThreadFlag == 1 )
-                  {
-                        lock(thisLock )
+                    int iRead;
+                    byte[] buffer = new byte[bufferSize];
+                    Int32 iThreadEndFlag = 0;
+                    while ((iRead = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                          if ( iThreadFlag == 1 )
+                          {
+                                lock(thisLock )
+                                {
+                                    iThreadEndFlag = m_ThreadEndFlag ;
+                                }
+                            }
+                            fileStream.Write(buffer, 0, iRead);
+                        if ( iThreadEndFlag == 1 )
                         {
-                            iThreadEndFlag = m_ThreadEndFlag ;
+                            break;
                         }
                     }
-                    fileStream.Write(buffer, 0, iRead);
-                if ( iThreadEndFlag == 1 )
-                {
-                    break;
                 }
             }
-            fileStream.Dispose();
+            finally
+            {
+                fileStream.Dispose();
+            }
 		}
 
 
@@ -230,13 +243,15 @@ namespace ConsolePPUpdate
 				System.Net.WebRequest webRequest = System.Net.WebRequest.Create(mEncUrl);
 				webRequest.Method = "HEAD";
 
-				System.Net.WebResponse webResponse = webRequest.GetResponse();
-				long fileSize = 0; 
-
-
-				if (long.TryParse(webResponse.Headers.Get("Content-Length"), out fileSize))
+				using (System.Net.WebResponse webResponse = webRequest.GetResponse())
 				{
-					iRetVal = fileSize;
+					long fileSize = 0; 
+
+
+					if (long.TryParse(webResponse.Headers.Get("Content-Length"), out fileSize))
+					{
+						iRetVal = fileSize;
+					}
 				}
 				
 			}
@@ -450,7 +465,7 @@ namespace ConsolePPUpdate
 	public class Class_Update_Logic
 	{
         Class_Fun_Post m_Download = null;
-        string m_BaseURL = "http://sw-license.vendor.example/Update/PPDLCtl.dll?dt=";
+        string m_BaseURL = "https://sw-license.vendor.example/Update/PPDLCtl.dll?dt=";
 
 		public Class_Update_Logic()
 		{

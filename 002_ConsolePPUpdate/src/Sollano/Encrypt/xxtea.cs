@@ -115,6 +115,11 @@ namespace Sollano.Encrypt
             if (IncludeLength)
             {
                 n = (int)Data[Data.Length - 1];
+                if (n < 0 || n > (Data.Length - 1) << 2)
+                {
+                    // a wrong key or damaged data: no length word fits
+                    return new byte[0];
+                }
             }
             else
             {
