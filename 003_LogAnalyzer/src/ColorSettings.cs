@@ -39,9 +39,16 @@ namespace LogAnalyzer
                 CommonLog.ExceptionHandler.HandleException("ColorSettings", exception);
                 if (writer != null)
                 {
-                    writer.Flush();
-                    writer.Close();
-                    writer.Dispose();
+                    // Closing flushes again, which fails again for the same reason (a full disk, say).
+                    try
+                    {
+                        writer.Flush();
+                        writer.Close();
+                        writer.Dispose();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     writer = null;
                 }
                 if (xmlSerializer != null)

@@ -422,9 +422,9 @@ namespace LogAnalyzer
                 if (openFileDialog.ShowDialog() == true)
                 {
                     // Archives decompress into a folder named after the file without its
-                    // extension. For example, Log.gz gives localLogPath\Log, which is the folder
-                    // checked here. IScan2.gz gives localLogPath\IScan2.
-                    directoryPath = localLogPath + "Log";
+                    // extension, the folder checked here. For example, Log.gz gives
+                    // localLogPath\Log and IScan2.gz gives localLogPath\IScan2.
+                    directoryPath = localLogPath + Path.GetFileNameWithoutExtension(openFileDialog.FileName);
                     if (Directory.Exists(directoryPath))
                     {
                         string askMsg = string.Format(Properties.Resources.AskDeleteExistingLog, directoryPath);
@@ -655,8 +655,18 @@ namespace LogAnalyzer
                 m_WaitCursor = null;
             }
 
-            string msg = MlgShowResualt + Environment.NewLine + localLogPath;
-            MessageBox.Show(this, msg, "PPLogTool", MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.OK);
+            if (e.Error != null)
+            {
+                // A failed step leaves no complete archive, so nothing is mailed.
+                ExceptionHandler.HandleException("MainWindow", e.Error);
+                MessageBox.Show(this, e.Error.Message, "PPLogTool", MessageBoxButton.OK, MessageBoxImage.Error);
+                bMail = false;
+            }
+            else
+            {
+                string msg = MlgShowResualt + Environment.NewLine + localLogPath;
+                MessageBox.Show(this, msg, "PPLogTool", MessageBoxButton.OK, MessageBoxImage.None, MessageBoxResult.OK);
+            }
             progressBar1.Value = 0;
             if (bMail)
             {
@@ -693,11 +703,12 @@ namespace LogAnalyzer
             try
             {
                 string logPath = GetLogRegistryPath(index);
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(logPath);
-
-                if (key != null)
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(logPath))
                 {
-                    regLogLevel = Convert.ToString(key.GetValue("LogLevel"));
+                    if (key != null)
+                    {
+                        regLogLevel = Convert.ToString(key.GetValue("LogLevel"));
+                    }
                 }
             }
             catch (Exception ex)
@@ -965,12 +976,13 @@ namespace LogAnalyzer
                 regPath = @"Software\AjaxData\TWAIN";
             try
             {
-                Microsoft.Win32.RegistryKey key;
-                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath);
-                if (key != null)
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath))
                 {
-                    string savepath = key.GetValue("SAVEPATH").ToString();
-                    return savepath;
+                    if (key != null)
+                    {
+                        string savepath = key.GetValue("SAVEPATH").ToString();
+                        return savepath;
+                    }
                 }
             }
             catch (Exception ex)

@@ -60,9 +60,16 @@ namespace LogAnalyzer
                 CommonLog.ExceptionHandler.HandleException("ModuleFileMappings", exception);
                 if (writer != null)
                 {
-                    writer.Flush();
-                    writer.Close();
-                    writer.Dispose();
+                    // Closing flushes again, which fails again for the same reason (a full disk, say).
+                    try
+                    {
+                        writer.Flush();
+                        writer.Close();
+                        writer.Dispose();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     writer = null;
                 }
                 if (xmlSerializer != null)

@@ -29,7 +29,7 @@ namespace LogAnalyzer
         {
             //Decompress file name
             byte[] bytes = new byte[sizeof(int)];
-            int Readbytes = zipStream.Read(bytes, 0, sizeof(int));
+            int Readbytes = ReadFully(zipStream, bytes, sizeof(int));
             if (Readbytes < sizeof(int))
                 return false;
 
@@ -38,7 +38,7 @@ namespace LogAnalyzer
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < nFileNameLength; ++i)
             {
-                zipStream.Read(bytes, 0, sizeof(char));
+                ReadFully(zipStream, bytes, sizeof(char));
                 char c = BitConverter.ToChar(bytes, 0);
                 sb.Append(c);
             }
@@ -49,7 +49,7 @@ namespace LogAnalyzer
 
             //Decompress file content
             bytes = new byte[sizeof(int)];
-            zipStream.Read(bytes, 0, sizeof(int));
+            ReadFully(zipStream, bytes, sizeof(int));
             int nFileLength = BitConverter.ToInt32(bytes, 0);
             bytes = new byte[nFileLength];
             int nTotalRead = 0;
@@ -77,6 +77,21 @@ namespace LogAnalyzer
             }
 
             return true;
+        }
+
+        // A decompressing stream may return fewer bytes than asked for, so each field is read
+        // until it is complete or the stream ends.
+        private static int ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int nTotalRead = 0;
+            while (nTotalRead < count)
+            {
+                int nRead = stream.Read(buffer, nTotalRead, count - nTotalRead);
+                if (nRead <= 0)
+                    break;
+                nTotalRead += nRead;
+            }
+            return nTotalRead;
         }
 
         private static bool IsInsideDirectory(string sDir, string sFilePath)
@@ -116,7 +131,9 @@ namespace LogAnalyzer
             }
             catch(Exception ex)
             {
+                // Logged, then passed on: the caller must not take the archive as complete.
                 CommonLog.ExceptionHandler.HandleException("PPGZip", ex);
+                throw;
             }
             finally
             {

@@ -172,19 +172,20 @@ namespace LogAnalyzer
                 InitialDirectory = defaultFolder
             };
 
-            if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
+            if (dialog.ShowDialog() == CommonFileDialogResult.Ok && SetOriginPicPath(dialog.FileName))
             {
                 currentFolder = dialog.FileName;
-                SetOriginPicPath(currentFolder);
                 tbPicPath.Text = currentFolder;
             }
         }
 
         private void btnResetPath_Click(object sender, RoutedEventArgs e)
         {
-            SetOriginPicPath(defaultFolder);
-            tbPicPath.Text = defaultFolder;
-            currentFolder = defaultFolder;
+            if (SetOriginPicPath(defaultFolder))
+            {
+                tbPicPath.Text = defaultFolder;
+                currentFolder = defaultFolder;
+            }
         }
 
         private void btnOpenPath_Click(object sender, RoutedEventArgs e)
@@ -199,7 +200,8 @@ namespace LogAnalyzer
         {
             if (Directory.Exists(path))
             {
-                string testFilePath = Path.Combine(path, "test.txt");
+                // A name no file has, so the check never deletes one of the user's files.
+                string testFilePath = Path.Combine(path, "test_" + Guid.NewGuid().ToString("N") + ".txt");
                 try
                 {
                     if (File.Exists(testFilePath))

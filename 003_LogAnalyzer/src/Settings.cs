@@ -117,6 +117,10 @@ namespace LogAnalyzer
                 OnPropertyChanged("RemoveInvalidChars"); }
         }
 
+        // A serializer built with overrides loads a new assembly each time, so one is kept for
+        // each combination of the Save* flags that choose the overrides.
+        private static readonly Dictionary<string, XmlSerializer> serializers = new Dictionary<string, XmlSerializer>();
+
         /// <summary>
         /// write importedFileList, and search options into the settings file
         /// </summary>
@@ -157,7 +161,12 @@ namespace LogAnalyzer
                     File.Delete(FileName);
                 }
 
-                writer = new XmlSerializer(typeof(Settings), overrides);
+                string serializerKey = string.Format("{0}{1}{2}", settings._bSaveSearchOptions, settings._bSaveSearchProjectPath, settings._bSaveImportedFiles);
+                lock (serializers)
+                {
+                    if (!serializers.TryGetValue(serializerKey, out writer))
+                        serializers[serializerKey] = writer = new XmlSerializer(typeof(Settings), overrides);
+                }
                 textWriter = new StreamWriter(@FileName);
                 writer.Serialize(textWriter, settings);
 
@@ -175,9 +184,16 @@ namespace LogAnalyzer
 
                 if (textWriter != null)
                 {
-                    textWriter.Flush();
-                    textWriter.Close();
-                    textWriter.Dispose();
+                    // Closing flushes again, which fails again for the same reason (a full disk, say).
+                    try
+                    {
+                        textWriter.Flush();
+                        textWriter.Close();
+                        textWriter.Dispose();
+                    }
+                    catch (Exception)
+                    {
+                    }
                     textWriter = null;
                 }
                 if (writer != null) writer = null;

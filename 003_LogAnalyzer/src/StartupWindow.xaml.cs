@@ -153,9 +153,11 @@ namespace LogAnalyzer
                 // With shell execute, "runas" asks the user for elevation. Declining it throws,
                 // and the catch below reports it.
                 pInfo.Verb = "runas";
-                Process myProcess = Process.Start(pInfo);
-                // Blocks the UI thread until the test program exits.
-                myProcess.WaitForExit();
+                using (Process myProcess = Process.Start(pInfo))
+                {
+                    // Blocks the UI thread until the test program exits.
+                    myProcess.WaitForExit();
+                }
 
             }
             catch (Exception ex)

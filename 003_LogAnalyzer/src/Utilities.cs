@@ -164,12 +164,13 @@ namespace LogAnalyzer
             try
             {
                 // This is the same strict UTF-8 test as the file variant, so an ArgumentException
-                // here means invalid UTF-8.
-                using (StreamReader sr = new StreamReader(stream, new UTF8Encoding(false, true)))
+                // here means invalid UTF-8. The caller's stream stays open and is rewound again.
+                using (StreamReader sr = new StreamReader(stream, new UTF8Encoding(false, true), false, 1024, true))
                 {
                     sr.ReadLine();
                     encoding = sr.CurrentEncoding;
                 }
+                stream.Seek(0, SeekOrigin.Begin);
             }
             catch (System.ArgumentException ex) // if failed, use ANSI
             {
@@ -202,18 +203,19 @@ namespace LogAnalyzer
                 {
                     var startKey = @"Software\Sollano";
                     var startKeyIndex = key.IndexOf(@"HKEY_CURRENT_USER");
-                    // The IndexOf result is overwritten. startKey has 17 characters, so the index
-                    // becomes 18, the length of "HKEY_CURRENT_USER\". For example,
+                    // The sub-key starts after "HKEY_CURRENT_USER\". For example,
                     // "HKEY_CURRENT_USER\SOFTWARE\...\{RegistryName}" becomes
                     // "SOFTWARE\...\{RegistryName}".
-                    startKeyIndex = startKey.Length + 1;
+                    startKeyIndex += @"HKEY_CURRENT_USER\".Length;
                     var partKey = key.Substring(startKeyIndex);
-                    RegistryKey rk = Registry.CurrentUser.OpenSubKey(partKey);
-                    if (rk != null)
+                    using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(partKey))
                     {
-                        // A duplicate display name makes Add throw, and the catch shows the
-                        // message before the loop goes on to the next app.
-                        app.Add(info.DisplayName, key);
+                        if (rk != null)
+                        {
+                            // A duplicate display name makes Add throw, and the catch shows the
+                            // message before the loop goes on to the next app.
+                            app.Add(info.DisplayName, key);
+                        }
                     }
                 }
                 catch (Exception e)
@@ -300,7 +302,8 @@ namespace LogAnalyzer
                 if (presenter == null)
                 {
                     // now try to bring into view and retreive the cell
-                    grid.ScrollIntoView(row, grid.Columns[column]);
+                    grid.ScrollIntoView(row.Item, grid.Columns[column]);
+                    grid.UpdateLayout();
                     presenter = GetVisualChild<DataGridCellsPresenter>(row);
                 }
 

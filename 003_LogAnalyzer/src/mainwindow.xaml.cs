@@ -592,7 +592,12 @@ namespace LogAnalyzer
                     m_WaitCursor = null;
                 }
 
-                if (!arg.Cancelled)
+                if (arg.Error != null)
+                {
+                    CommonLog.ExceptionHandler.HandleException("MainWindow", arg.Error);
+                    MessageBox.Show(arg.Error.Message);
+                }
+                else if (!arg.Cancelled)
                 {
                     object[] returnValue = (object[])arg.Result;
 
@@ -732,13 +737,20 @@ namespace LogAnalyzer
                 else
                 {
                     // The callback receives a 0..1 fraction, scaled here to the same hundredths of
-                    // a percent as the other reports.
-                    ExportLogRecord(outputExportFileName, composedLogsWaitToExport,
+                    // a percent as the other reports. A failed write stops the export as in
+                    // per-file mode.
+                    bool bRet = ExportLogRecord(outputExportFileName, composedLogsWaitToExport,
                         APSettings.ExportContentCompressed, (double value, object obj) =>
                         {
                             bkWorker.ReportProgress((int)(value * 10000), "正在匯出 Log ...");
                             Thread.Sleep(10);
                         });
+                    if (!bRet)
+                    {
+                        arg.Cancel = true;
+                        arg.Result = null;
+                        return;
+                    }
                 }
 
                 Thread.Sleep(10);
@@ -851,7 +863,12 @@ namespace LogAnalyzer
                     m_WaitCursor = null;
                 }
 
-                if (!arg.Cancelled)
+                if (arg.Error != null)
+                {
+                    CommonLog.ExceptionHandler.HandleException("MainWindow", arg.Error);
+                    MessageBox.Show(arg.Error.Message);
+                }
+                else if (!arg.Cancelled)
                 {
                     if (arg.Result != null)
                     {
@@ -1778,8 +1795,8 @@ namespace LogAnalyzer
                 else
                 {
                     // m_LV_ContentData is filled only by the first file selection after an import,
-                    // refresh or restore, so a plain Query searches that set.
-                    _sourceList = m_LV_ContentData;
+                    // refresh or restore, so a plain Query searches that set, and before it nothing.
+                    _sourceList = m_LV_ContentData ?? new List<ComposedLog>();
                 }
 
                 bkWorker.WorkerReportsProgress = true;

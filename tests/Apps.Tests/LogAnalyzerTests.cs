@@ -196,6 +196,16 @@ namespace Apps.Tests
         }
 
         [Fact]
+        public void EncodingCheckLeavesTheStreamToBeRead()
+        {
+            var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes("no mark\nsecond line"));
+            bool hasBom = true;
+            Assert.Equal(System.Text.Encoding.UTF8.WebName, Utilities.GetEncoding(stream, ref hasBom).WebName);
+            Assert.False(hasBom);
+            Assert.Equal("no mark\nsecond line", new StreamReader(stream).ReadToEnd());
+        }
+
+        [Fact]
         public void EventLogIsExportedToExcel()
         {
             var entries = new List<EventLogModel>
