@@ -8,10 +8,10 @@ namespace WpsGoWifi
     internal static class AdbClient
     {
         /// <summary>
-        /// Relative path, so adb is resolved against the working directory rather than the
-        /// executable's folder.
+        /// In the executable's folder, whatever the working directory (a shortcut or autostart
+        /// sets another).
         /// </summary>
-        private const string ADB_EXE = @"platform-tools\adb.exe";
+        private static readonly string ADB_EXE = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"platform-tools\adb.exe");
 
         public static List<AdbDevice> ListDevices()
         {
@@ -66,7 +66,7 @@ namespace WpsGoWifi
             WriteLog(LOG_LEVEL.LL_TRACE_LOG, "adb " + command);
             try
             {
-                Process p = new Process
+                using (Process p = new Process
                 {
                     StartInfo =
                     {
@@ -78,15 +78,25 @@ namespace WpsGoWifi
                         CreateNoWindow = true,
                         Arguments = command
                     }
-                };
-                p.Start();
+                })
+                {
+                    p.Start();
 
-                // To avoid deadlocks, always read the output stream first and then wait.
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
+                    // Stderr is read alongside, so that neither stream fills up and blocks adb.
+                    var error = p.StandardError.ReadToEndAsync();
+                    // To avoid deadlocks, always read the output stream first and then wait.
+                    string output = p.StandardOutput.ReadToEnd();
+                    p.WaitForExit();
 
-                WriteLog(LOG_LEVEL.LL_TRACE_LOG, output);
-                return output.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                    WriteLog(LOG_LEVEL.LL_TRACE_LOG, output);
+                    // adb tells a failure (device offline, port taken) on stderr and by its exit code.
+                    if (p.ExitCode != 0)
+                    {
+                        WriteLog(LOG_LEVEL.LL_ERROR_LOG, "adb " + command + " failed: " + error.Result);
+                        return null;
+                    }
+                    return output.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                }
             }
             catch (Exception ex)
             {

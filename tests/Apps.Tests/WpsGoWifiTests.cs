@@ -121,15 +121,16 @@ namespace Apps.Tests
     public class AdbClientTests
     {
         /// <summary>
-        /// Runs body in a folder where platform-tools\adb.exe is the adb stand-in. Mono looks the
-        /// name up with the backslash as a folder and runs it as one file name, so both are laid
-        /// down (by cp: MONO_IOMAP would map the backslash).
+        /// Runs body with platform-tools\adb.exe beside the program as the adb stand-in, and
+        /// another working directory, as a shortcut sets. Mono looks the name up with the backslash
+        /// as a folder and runs it as one file name, so both are laid down (by cp: MONO_IOMAP
+        /// would map the backslash).
         /// </summary>
         static void WithAdbStandIn(Action body)
         {
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "AdbTest_" + Guid.NewGuid().ToString("N"))).FullName;
-            string stub = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs", "adb");
-            Process.Start(new ProcessStartInfo("sh", $"-c \"mkdir platform-tools && cp '{stub}' platform-tools/adb.exe && cp '{stub}' 'platform-tools\\adb.exe' && chmod +x platform-tools/adb.exe 'platform-tools\\adb.exe'\"") { UseShellExecute = false, WorkingDirectory = dir }).WaitForExit();
+            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            Process.Start(new ProcessStartInfo("sh", $"-c \"mkdir -p platform-tools && cp stubs/adb platform-tools/adb.exe && cp stubs/adb 'platform-tools\\adb.exe' && chmod +x platform-tools/adb.exe 'platform-tools\\adb.exe'\"") { UseShellExecute = false, WorkingDirectory = bin }).WaitForExit();
             string old = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(dir);
             try
@@ -140,6 +141,7 @@ namespace Apps.Tests
             {
                 Directory.SetCurrentDirectory(old);
                 Directory.Delete(dir, true);
+                Process.Start(new ProcessStartInfo("sh", "-c \"rm -rf platform-tools 'platform-tools\\adb.exe'\"") { UseShellExecute = false, WorkingDirectory = bin }).WaitForExit();
             }
         }
 
@@ -157,6 +159,8 @@ namespace Apps.Tests
                     Assert.Equal("366361234567890", pen.SerialNumber);
                     Assert.Equal("1234567890", pen.GetPenIdWithoutRegion());
                     Assert.True(AdbClient.ForwardPort(pen.SerialNumber, 10071));
+                    // adb refuses on stderr alone: a pen it does not list
+                    Assert.False(AdbClient.ForwardPort("366369999999999", 10071));
 
                     var info = new TaskCompletionSource<DeviceInfoEventArgs>();
                     var hand = new TaskCompletionSource<DeviceInfoEventArgs>();
