@@ -695,6 +695,8 @@ namespace WpsGoWifi
         {
             base.OnClosed(e);
             IsClosed = true;
+            TTS.SpeakCompleted -= TTS_SpeakCompleted;
+            GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
         }
 
         private void BufferWindow_OnPreviewKeyDown(object sender, KeyEventArgs e)

@@ -521,13 +521,17 @@ namespace WpsGoWifi
                 else
                 {
                     // Checking the toggle creates and shows the buffer window through
-                    // ToggleBuffer_OnChecked, which bufferWindow needs below.
+                    // ToggleBuffer_OnChecked, which bufferWindow needs below. Without a pen the
+                    // handler unchecks it again and opens no window.
                     toggleBuffer.IsChecked = true;
-                    if (Settings.Default.RecoverTranslateFromTTS)
+                    if (bufferWindow != null && !bufferWindow.IsClosed)
                     {
-                        bufferWindow.btnTranslate.IsChecked = true;
+                        if (Settings.Default.RecoverTranslateFromTTS)
+                        {
+                            bufferWindow.btnTranslate.IsChecked = true;
+                        }
+                        bufferWindow.ClientManager_TextScanned(text);
                     }
-                    bufferWindow.ClientManager_TextScanned(text);
                 }
                 // The recovery flags are cleared whether or not the file could be read, so a
                 // missing file does not trigger recovery on every start.
@@ -1389,6 +1393,8 @@ namespace WpsGoWifi
             }
             WriteLog(LOG_LEVEL.LL_TRACE_LOG, $"SetSourceLangCombo langCode={langCode} isVertical={isVertical} not found, set to 0.");
             cbSourceLang.SelectedIndex = 0;
+            // The selection handler is detached here, so the language is taken from the item.
+            currentLanguage = (cbSourceLang.SelectedItem as LangModel)?.LanguageCode;
         }
 
         private bool Connect(Window owner = null, bool onlyShowUI = false)

@@ -75,6 +75,16 @@ namespace Apps.Tests
         }
 
         [Fact]
+        public void OfferedLanguagesAreKnownWhereTheyAreUsed()
+        {
+            // each code the Baidu list offers has an engine id, Classical Chinese ("wyw") too
+            Assert.All(Baidu.BaiduLangList, code => Assert.True(Baidu.GetBaiduTranslateId(code) >= 0, code));
+            // Hebrew as a WPS Go pen's OCR id names it is laid out right to left
+            Assert.True(Languages.IsRTL(Languages.OcrIdToLanguageCodeWpsGo("70")));
+            Assert.False(Languages.IsRTL("en"));
+        }
+
+        [Fact]
         public void LanguagesSortByPriorityThenCodeThenOrientation()
         {
             var list = new List<LangModel>

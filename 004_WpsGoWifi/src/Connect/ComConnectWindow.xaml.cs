@@ -98,6 +98,7 @@ namespace WpsGoWifi.Connect
                 return;
             }
             hSource?.RemoveHook(WndProc);
+            UsbComClientManager.DeviceAdded -= NotifySuccess;
             WriteLog(LOG_LEVEL.LL_NORMAL_LOG, "ConnectWindow close. Connect type=" + GlobalEvent.CurrentConnectType);
         }
 

@@ -290,6 +290,8 @@ namespace WpsGoWifi.Connect
             // 127.0.0.1.
             if (!AdbClient.ForwardPort(usbDevice.SerialNumber, port))
             {
+                // Dropped, so the next click looks for the pen again or goes over WiFi.
+                usbDevice = null;
                 EnableConnectOnUi("Failed to forward ADP port.");
                 return;
             }
@@ -303,6 +305,7 @@ namespace WpsGoWifi.Connect
             
             if (!await UsbTcpClientManager.ConnectAsync(usbDevice, "127.0.0.1", port, 3000))
             {
+                usbDevice = null;
                 EnableConnectOnUi("Failed to connect TCP.");
                 return;
             }

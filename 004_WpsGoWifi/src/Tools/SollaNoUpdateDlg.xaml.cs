@@ -20,8 +20,7 @@ namespace WpsGoWifi.Tools
             TB_RELEASE_NOTE_CONTENT.ContextMenu = null;
             TB_RELEASE_NOTE_CONTENT.Text = releaseNote;
             TB_UPDATE_MSG.Text = Properties.Resources.UpdateVersionText1 + " " + version + " " + Properties.Resources.UpdateVersionText2;
-            // Subscribed once and never removed, so the global event keeps this window referenced
-            // after it closes.
+            // Removed again when the window closes.
             GlobalEvent.OnCloseApp += GlobalEvent_OnCloseApp;
         }
 
@@ -41,20 +40,23 @@ namespace WpsGoWifi.Tools
             // update button and app shutdown.
             Properties.Settings.Default.AutoUpdate = !(CB_NEXT_CHECK.IsChecked ?? false);
             Properties.Settings.Default.Save();
+            GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
         }
 
         private void BTN_UPDATE_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                Process proc = new Process();
-                proc.StartInfo.FileName = m_SetupFilePath;
-                // Shell execute lets Windows pick the handler for the setup file and any elevation
-                // it asks for.
-                proc.StartInfo.UseShellExecute = true;
-                proc.StartInfo.RedirectStandardOutput = false;
+                using (Process proc = new Process())
+                {
+                    proc.StartInfo.FileName = m_SetupFilePath;
+                    // Shell execute lets Windows pick the handler for the setup file and any elevation
+                    // it asks for.
+                    proc.StartInfo.UseShellExecute = true;
+                    proc.StartInfo.RedirectStandardOutput = false;
 
-                proc.Start();
+                    proc.Start();
+                }
             }
             catch (Exception ex)
             {

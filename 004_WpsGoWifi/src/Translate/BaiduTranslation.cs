@@ -96,8 +96,8 @@ namespace WpsGoWifi.Translate
                     return (int)PPTransLang.PPTLANG_CHINESE_MAINLAND;
                 case "zh-tw":    //  Chinese Taiwanese/Traditional
                     return (int)PPTransLang.PPTLANG_CHINESE_TAIWAN;
-                // Classical Chinese is matched only under the prefixed code, so the plain code
-                // falls to default and returns -1.
+                // Classical Chinese comes as "wyw" from BaiduLangList and under the prefixed code.
+                case "wyw":
                 case "baidu_wyw":    //  Ancient Chinese/Wenyanwen
                     return (int)PPTransLang.PPTLANG_WENYANWEN;
                 case "nl":      //  Dutch

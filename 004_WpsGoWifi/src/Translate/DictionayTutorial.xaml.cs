@@ -40,6 +40,7 @@ namespace WpsGoWifi.Translate
                 Settings.Default.HideDictionaryTip = true;
                 Settings.Default.Save();
             }
+            GlobalEvent.OnCloseApp -= GlobalEvent_OnCloseApp;
         }
     }
 }

@@ -1091,10 +1091,11 @@ namespace WpsGoWifi.Translate
 
         /// <summary>
         /// Exact, case-sensitive match, so "AR" or a regional form such as "ar-SA" returns false.
+        /// Hebrew comes as "iw" from the OCR and name lookups and as "he" from the dictionary list.
         /// </summary>
         public static bool IsRTL(string langCode)
         {
-            return (langCode == "ar" || langCode == "fa" || langCode == "ur" || langCode == "ps");
+            return (langCode == "ar" || langCode == "fa" || langCode == "ur" || langCode == "ps" || langCode == "iw" || langCode == "he");
         }
 
         /// <summary>

@@ -98,6 +98,8 @@ namespace WpsGoWifi.Translate
 
         private static ppspttsnet.ppspttsnet_Class g_ppspttsnetClass = null;
         private static string g_strAudioFilePath = null;
+        // The file playing now; it is deleted once the next speech has closed it.
+        private static string g_strPlayingAudioFile = null;
 
         private static MediaPlayer mediaPlayer = null;
 
@@ -333,8 +335,8 @@ namespace WpsGoWifi.Translate
             }
         }
         /// <summary>
-        /// Returns a display name for the 18 languages that have a non-negative engine id, or null
-        /// for any other code.
+        /// Returns a display name for 19 of the languages that have a non-negative engine id, or
+        /// null for any other code.
         /// </summary>
         public static string TryGetSupportLanguageName(string langCode)
         {
@@ -344,6 +346,7 @@ namespace WpsGoWifi.Translate
             else if (langCode == "ca")	return LangNames.IDS_TRAN_CATALAN;
             else if (langCode == "zh-CN")	return LangNames.IDS_TRAN_CHINESE_SIMPLIFIED;
             else if (langCode == "zh-TW")	return LangNames.IDS_TRAN_CHINESE_TRADITIONAL;
+            else if (langCode == "zh-HK")	return LangNames.IDS_TRAN_CHINESE_HONGKONG;
             else if (langCode == "da")	return LangNames.IDS_TRAN_DANISH;
             else if (langCode == "en")	return LangNames.IDS_TRAN_ENGLISH;
             else if (langCode == "fi")	return LangNames.IDS_TRAN_FINNISH;
@@ -374,10 +377,9 @@ namespace WpsGoWifi.Translate
             WriteLog(LOG_LEVEL.LL_TRACE_LOG, "StartSpeak() iLang=" + iLang);
             try
             {
-                // The "hh" format is a 12-hour clock with seconds resolution, so two calls in the
-                // same second, or twelve hours apart, reuse one file name. A collision can make
-                // the engine return the file-in-use error.
-                string strAudioFilePath = g_strAudioFilePath + DateTime.Now.ToString("yyyyMMdd-hhmmss") + ".wav";
+                // A 24-hour clock to the millisecond, so that a second call never writes to the
+                // file that the player still holds (the engine's file-in-use error).
+                string strAudioFilePath = g_strAudioFilePath + DateTime.Now.ToString("yyyyMMdd-HHmmssfff") + ".wav";
                 int nResult = g_ppspttsnetClass.TTSToAudioFile(iLang, text, strAudioFilePath);
                 switch (nResult)
                 {
@@ -413,6 +415,15 @@ namespace WpsGoWifi.Translate
                 var fileUri = new Uri(strAudioFilePath);
                 mediaPlayer.Stop();
                 mediaPlayer.Close();
+                try
+                {
+                    if (g_strPlayingAudioFile != null) System.IO.File.Delete(g_strPlayingAudioFile);
+                }
+                catch (Exception ex)
+                {
+                    WriteLog(LOG_LEVEL.LL_SUB_FUNC, "StartSpeak() could not delete " + g_strPlayingAudioFile + ": " + ex.Message);
+                }
+                g_strPlayingAudioFile = strAudioFilePath;
                 mediaPlayer.Open(fileUri);
                 mediaPlayer.Play();
 
