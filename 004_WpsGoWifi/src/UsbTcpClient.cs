@@ -16,6 +16,10 @@ namespace WpsGoWifi
         bool isConnected;
         bool isDisposed;
         NetworkStream stream;
+        // Text read but not yet handed on: a message split between reads waits here for its
+        // end, and the decoder keeps a multibyte character split between reads.
+        readonly StringBuilder pending = new StringBuilder();
+        readonly Decoder decoder = Encoding.UTF8.GetDecoder();
 
         public event EventHandler ServerDisconnected;
         public event EventHandler<string> ServerMessage;
@@ -149,8 +153,14 @@ namespace WpsGoWifi
                         continue;
                     }
 
-                    Console.WriteLine("Message: " + data);
-                    ServerMessage?.Invoke(this, data);
+                    // One event per complete message, however the reads cut them.
+                    pending.Append(data);
+                    string message;
+                    while ((message = TakeMessage()) != null)
+                    {
+                        Console.WriteLine("Message: " + message);
+                        ServerMessage?.Invoke(this, message);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -181,7 +191,8 @@ namespace WpsGoWifi
                 do
                 {
                     // Reads until no more bytes are buffered, so one message split across reads
-                    // may be returned as two, and two messages may be returned as one.
+                    // may be returned as two, and two messages may be returned as one;
+                    // ReadMessage puts them together again.
                     int readSize = networkStream.Read(buf, 0, buf.Length);
                     if (readSize < 0)
                     {
@@ -194,18 +205,46 @@ namespace WpsGoWifi
 
                 if (count > 0)
                 {
-                    memory.Position = 0;
-                    // Decodes as UTF-8 by default, matching the encoding SendRequest uses.
-                    using (var reader = new StreamReader(memory))
-                    {
-                        return reader.ReadToEnd();
-                    }
+                    // Decodes as UTF-8, matching the encoding SendRequest uses.
+                    byte[] bytes = memory.ToArray();
+                    char[] chars = new char[decoder.GetCharCount(bytes, 0, bytes.Length)];
+                    decoder.GetChars(bytes, 0, bytes.Length, chars, 0);
+                    return new string(chars);
                 }
                 else
                 {
                     return null;
                 }
             }
+        }
+
+        /// <summary>
+        /// Takes the first complete JSON object out of pending, or returns null while it is
+        /// still incomplete. Braces inside strings do not count.
+        /// </summary>
+        private string TakeMessage()
+        {
+            int depth = 0;
+            bool inString = false, escaped = false;
+            for (int i = 0; i < pending.Length; i++)
+            {
+                char c = pending[i];
+                if (inString)
+                {
+                    if (escaped) escaped = false;
+                    else if (c == '\\') escaped = true;
+                    else if (c == '"') inString = false;
+                }
+                else if (c == '"') inString = true;
+                else if (c == '{') depth++;
+                else if (c == '}' && --depth == 0)
+                {
+                    string message = pending.ToString(0, i + 1);
+                    pending.Remove(0, i + 1);
+                    return message;
+                }
+            }
+            return null;
         }
 
         private static T ByteArrayToStructure<T>(byte[] bytes) where T : struct
@@ -226,15 +265,15 @@ namespace WpsGoWifi
         public void Dispose()
         {
             Console.WriteLine("TCP Dispose...");
-            // Cleared first so the read loop stops and its exception path skips the disconnect
+            // Set first so the read loop stops and its exception path skips the disconnect
             // event.
+            isDisposed = true;
             isConnected = false;
             stream?.Close();
             stream = null;
             tcpClient?.Close();
             ((IDisposable)tcpClient)?.Dispose();
             tcpClient = null;
-            isDisposed = true;
             Console.WriteLine("TCP Dispose... done.");
         }
 

@@ -231,6 +231,45 @@ namespace Apps.Tests
         }
 
         [Fact]
+        public void PenMessagesCutOrJoinedOnTheLinkArriveOneByOne()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var client = new UsbTcpClient();
+            var messages = new System.Collections.Concurrent.BlockingCollection<string>();
+            client.ServerMessage += (s, m) => messages.Add(m);
+            try
+            {
+                Assert.True(client.ConnectAsync("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, 3000).Result);
+                using (var pen = listener.AcceptTcpClient())
+                {
+                    var stream = pen.GetStream();
+                    void Send(IEnumerable<byte> bytes)
+                    {
+                        byte[] b = bytes.ToArray();
+                        stream.Write(b, 0, b.Length);
+                        System.Threading.Thread.Sleep(300);
+                    }
+                    Send(System.Text.Encoding.UTF8.GetBytes("{\"a\":\"}\"}{\"b\":1}"));
+                    // cut inside the two bytes of the é
+                    byte[] cut = System.Text.Encoding.UTF8.GetBytes("{\"c\":\"é\"}");
+                    Send(cut.Take(7));
+                    Send(cut.Skip(7));
+                }
+                foreach (string expected in new[] { "{\"a\":\"}\"}", "{\"b\":1}", "{\"c\":\"é\"}" })
+                {
+                    Assert.True(messages.TryTake(out string message, 5000));
+                    Assert.Equal(expected, message);
+                }
+            }
+            finally
+            {
+                client.Dispose();
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void OnlyAPenModelWithAPenSerialIsThePen()
         {
             Assert.False(AdbDevice.Parse("366361234567890 device product:x model:Pixel device:y").IsWpsUsb());

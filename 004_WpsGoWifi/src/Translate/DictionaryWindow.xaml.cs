@@ -935,7 +935,9 @@ var waittimer = setInterval(function() {
             baiduWaitTimer.Stop();
             if (webView2Win != null)
             {
-                webView2Win.browserTraslated.CoreWebView2.NavigationCompleted -= CoreWebView2_NavigationCompleted;
+                // Null while the browser core is not (or could not be) initialised.
+                if (webView2Win.browserTraslated.CoreWebView2 != null)
+                    webView2Win.browserTraslated.CoreWebView2.NavigationCompleted -= CoreWebView2_NavigationCompleted;
                 webView2Win.Close();
                 webView2Win = null;
             }
