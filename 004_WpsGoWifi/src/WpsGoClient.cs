@@ -212,13 +212,15 @@ namespace WpsGoWifi
 
         }
         /// <summary>
-        /// Handles the server's reply to a SENDDATA. Only an APP_SEND_TO_DEVICE reply keeps
-        /// isWaitForPen set, because the pen answers later in a broadcast. Every other reply frees
+        /// Handles the server's reply to a SENDDATA. Only a delivered APP_SEND_TO_DEVICE keeps
+        /// the pen slot that SendRequest took, because the pen answers later in a broadcast; a
+        /// broadcast that came before this reply has freed it already. Every other reply frees
         /// the pen slot.
         /// </summary>
         private static void DoServerResponse(DeviceResponse response)
         {
-            isWaitForPen = response.Request == RequestType.APP_SEND_TO_DEVICE;
+            if (response.Request != RequestType.APP_SEND_TO_DEVICE || response.Code != DeviceReturnCode.OK)
+                isWaitForPen = false;
             switch (response.Request)
             {
                 case RequestType.APP_FIND:
@@ -291,8 +293,8 @@ namespace WpsGoWifi
                     else
                     {
                         WriteLog(LOG_LEVEL.LL_SUB_FUNC, "APP_SEND_TO_DEVICE failed, code=" + response.Code);
-                        // This raises PenDisconnected but leaves isPenConnected set, and the pen
-                        // slot stays held until a broadcast arrives.
+                        // This raises PenDisconnected but leaves isPenConnected set; the pen slot
+                        // was freed above.
                         PenDisconnected?.Invoke(null, EventArgs.Empty);
                     }
                     break;
@@ -450,6 +452,9 @@ namespace WpsGoWifi
             catch (Exception e)
             {
                 WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "Websocket send error: " + e.Message);
+                // Nothing was sent, so no reply will free the slots taken above.
+                isWaitForServer = false;
+                isWaitForPen = false;
                 return false;
             }
         }

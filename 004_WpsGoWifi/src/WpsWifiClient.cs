@@ -14,7 +14,8 @@ namespace WpsGoWifi
     /// <summary>
     /// Single shared relay connection. Two flags pace all traffic: isWaitForServer is set by every
     /// request and cleared by any incoming message, and isWaitForPen is set only for Message
-    /// commands and cleared when the pen replies or reports an error.
+    /// commands and cleared when the pen replies or reports an error, or has not answered within
+    /// PEN_WAIT_S.
     /// </summary>
     static class WpsWifiClient
     {
@@ -22,11 +23,13 @@ namespace WpsGoWifi
         private static string SERVER_URL => Properties.Settings.Default.RelayUrl;
         private const int HEARTBEAT_INTERVAL_S = 10;        // sec
         private const int WAIT_MS = 100;                    // ms
+        private const int PEN_WAIT_S = 10;                  // sec: a pen reply not come by then is given up
         private static WebSocket wsClient;
         private static bool isConnected = false;
         private static bool isPenConnected = false;
         private static bool isWaitForServer = false;
         private static bool isWaitForPen = false;       // wait for respond to the last command
+        private static DateTime waitForPenSince;
         /// <summary>
         /// Id of the most recent request. Replies that carry a different id are only logged, and
         /// their events are still raised.
@@ -272,7 +275,8 @@ namespace WpsGoWifi
             Console.WriteLine("Check last commend fail! code=" + serverResponseContent.code);
             string lastCommandCmd = JsonConvert.SerializeObject(lastCommand);
             Console.WriteLine("Last command= " + lastCommandCmd);
-            Console.WriteLine("Last data= " + JObject.Parse(serverResponseContent.data));
+            // Printed as it came: a failure may carry no data, or data that is not an object.
+            Console.WriteLine("Last data= " + serverResponseContent.data);
             WriteLog(LOG_LEVEL.LL_SUB_FUNC, "DoServerResponseContent() code=" + serverResponseContent.code);
             if (serverResponseContent.code == ResponseCode.Disconnected)
             {
@@ -376,11 +380,14 @@ namespace WpsGoWifi
             }
             
             // Polls every WAIT_MS (100 ms). The flags are cleared by incoming messages, OnError,
-            // OnClose (server flag only), Close, and RequestRegister/RequestBind (pen flag).
+            // OnClose (server flag only), Close, RequestRegister/RequestBind (pen flag) and a pen
+            // that has not answered within PEN_WAIT_S.
+            ReleaseStalePenWait();
             while (isWaitForServer || isWaitForPen)      // avoid too fast send continiously
             {
                 Console.WriteLine("wait... isWaitForServer=" + isWaitForServer + ", isWaitForPen=" + isWaitForPen);
                 await Task.Delay(WAIT_MS);
+                ReleaseStalePenWait();
             }
             isWaitForServer = true;
             // Only Message commands wait for a pen reply and become lastCommand, which
@@ -388,6 +395,7 @@ namespace WpsGoWifi
             if (packet.cmd == Command.Message)
             {
                 isWaitForPen = true;
+                waitForPenSince = DateTime.Now;
                 lastCommand = packet;
             }
             
@@ -411,7 +419,23 @@ namespace WpsGoWifi
             catch (Exception exc)
             {
                 WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "Websocket send error: " + exc.Message);
+                // Nothing was sent, so no reply will free the flags taken above.
+                isWaitForServer = false;
+                isWaitForPen = false;
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// A pen that got a message but never answers would otherwise hold every later request
+        /// and the heartbeat.
+        /// </summary>
+        private static void ReleaseStalePenWait()
+        {
+            if (isWaitForPen && (DateTime.Now - waitForPenSince).TotalSeconds >= PEN_WAIT_S)
+            {
+                WriteLog(LOG_LEVEL.LL_SUB_FUNC, "No reply from the pen in " + PEN_WAIT_S + " s, sending on.");
+                isWaitForPen = false;
             }
         }
 
@@ -434,6 +458,7 @@ namespace WpsGoWifi
             }
             // A skipped tick does not move the alternation, so a busy link only delays the next
             // heartbeat.
+            ReleaseStalePenWait();
             if (isWaitForServer || isWaitForPen)   // must not waiting any respond from server/pen
             {
                 return;

@@ -318,7 +318,8 @@ class RelaySession : WebSocketSession
                 {
                     if (boundPen == null || !Pen.Present || body?["toUid"]?.ToString() != boundPen)
                     {
-                        await Send(PenReplies.Frame(31, sessionId, new JsonObject { ["code"] = 9002, ["data"] = "{}" }));
+                        // A refusal carries no data.
+                        await Send(PenReplies.Frame(31, sessionId, new JsonObject { ["code"] = 9002 }));
                         break;
                     }
                     await Send(PenReplies.Frame(31, sessionId, new JsonObject { ["code"] = 8000, ["data"] = "{}" }));

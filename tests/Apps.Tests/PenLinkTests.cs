@@ -279,6 +279,9 @@ namespace Apps.Tests
                     Assert.True(gone.Task.Wait(TimeSpan.FromSeconds(5)), "unplug not seen");
                     WpsGoClient.PenDisconnected -= onGone;
                     Assert.False(WpsGoClient.IsPenConnected);
+                    // the hub refuses a command for the absent pen, and the next one still goes
+                    Assert.True(WpsGoClient.RequestDeviceInfo().Result);
+                    Assert.True(WpsGoClient.RequestBattery().Wait(TimeSpan.FromSeconds(5)), "request held");
                 }
                 finally
                 {
