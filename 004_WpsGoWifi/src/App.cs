@@ -31,6 +31,9 @@ namespace WpsGoWifi
             {
                 Console.WriteLine(exc);
                 WpsGoWifi.Logger.WriteLog("Startup", LOG_LEVEL.LL_SERIOUS_ERROR, "Unhandled app error:\n" + exc);
+                // With explicit shutdown mode nothing else would end the windowless app, which
+                // holds the mutex and turns every new start away.
+                Shutdown(-1);
             }
         }
 

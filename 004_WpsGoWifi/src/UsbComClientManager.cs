@@ -223,6 +223,10 @@ namespace WpsGoWifi
                         {
                             WriteLog(LOG_LEVEL.LL_TRACE_LOG, "GetComPortNames ... first != null:" + portOfDevice.DisplayName + " " + portOfDevice.DisplayName);
 
+                            // A port left by a failed open, or one that closed on its own, is let
+                            // go first, with any part of a frame it had received.
+                            serialPort?.Dispose();
+                            lock (received) received.Clear();
                             // The pen talks at 115200 baud; writes give up after two seconds
                             // instead of blocking forever.
                             serialPort = new SerialPort(portOfDevice.PortName, 115200);
@@ -283,6 +287,7 @@ namespace WpsGoWifi
                         if (IsConnected)
                         {
                             WriteLog(LOG_LEVEL.LL_TRACE_LOG, "Watcher_DeviceAdded and try to connect but IsConnected");
+                            Interlocked.Exchange(ref _connectInFlight, 0);
                             return;
                         }
 
@@ -293,6 +298,7 @@ namespace WpsGoWifi
                             try { oldCts?.Cancel(); } catch { }
 
                             var token = _connectCts.Token;
+                            bool showTeachDialog = false;
 
                             // Waits briefly after the plug event before the port is looked up;
                             // cancellation ends the task through the empty catch below.
@@ -338,23 +344,7 @@ namespace WpsGoWifi
                                     // is shown; once it closes, the info is requested again.
                                     if (IsConnected && !IsGetDeviceInfo && isShowTeachDialog)
                                     {
-                                        WriteLog(LOG_LEVEL.LL_TRACE_LOG, "UsbComClientManager Watcher_DeviceAdded ... show TeachDialog");
-
-                                        Application.Current.Dispatcher.Invoke(() =>
-                                        {
-                                            if (IsConnected)
-                                            {
-                                                TeachEnterAppWindow teachDialog = new TeachEnterAppWindow();
-                                                teachDialog.ShowDialog();
-
-                                                // after teachDialog close
-                                                if (IsConnected)
-                                                {
-                                                    RequestDeviceInfo();
-                                                    AskForVersionNumber();
-                                                }
-                                            }
-                                        });
+                                        showTeachDialog = true;
                                     }
                                     else if (IsConnected && IsGetDeviceInfo)
                                     {
@@ -367,18 +357,48 @@ namespace WpsGoWifi
                             {
                                 _connectGate.Release();
                             }
+
+                            // Shown after the gate is released, so that an unplug while the
+                            // dialog is open can still close the port.
+                            if (showTeachDialog)
+                            {
+                                WriteLog(LOG_LEVEL.LL_TRACE_LOG, "UsbComClientManager Watcher_DeviceAdded ... show TeachDialog");
+
+                                Application.Current.Dispatcher.Invoke(() =>
+                                {
+                                    if (IsConnected)
+                                    {
+                                        TeachEnterAppWindow teachDialog = new TeachEnterAppWindow();
+                                        teachDialog.ShowDialog();
+
+                                        // after teachDialog close
+                                        if (IsConnected)
+                                        {
+                                            RequestDeviceInfo();
+                                            AskForVersionNumber();
+                                        }
+                                    }
+                                });
+                            }
                         }
-                        catch (Exception)
+                        catch (OperationCanceledException)
                         {
+                        }
+                        catch (Exception ex)
+                        {
+                            WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "Watcher_DeviceAdded connect failed: " + ex);
+                        }
+                        finally
+                        {
+                            // Cleared when the attempt ends, so that a second plug event meanwhile
+                            // is turned away.
+                            Interlocked.Exchange(ref _connectInFlight, 0);
                         }
                     });
                 }
                 catch (Exception ex)
                 {
                     WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "Watcher_DeviceAdded failed: " + ex.ToString());
-                }
-                finally
-                {
                     Interlocked.Exchange(ref _connectInFlight, 0);
                 }
             }
@@ -387,26 +407,80 @@ namespace WpsGoWifi
         private static void SerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
 
-            // Only the bytes already buffered are read, and the whole chunk is treated as one
-            // frame, so a frame split across two DataReceived calls fails the prefix or length
-            // checks and is dropped.
+            // Only the bytes already buffered are read. Frames are cut from all that has come so
+            // far: a frame split across two DataReceived calls waits for its rest, and each of
+            // several frames in one read is handled.
             int length = serialPort.BytesToRead;
             byte[] data = new byte[length];
             serialPort.Read(data, 0, length);
 
             WriteLog(LOG_LEVEL.LL_TRACE_LOG, "Read " + length.ToString() + " bytes. " + BitConverter.ToString(data).Replace("-", ""));
+            List<byte[]> frames = TakeFrames(data);
 
             // Each read is handed to its own thread so the serial port's event thread is not held
             // up by event handlers; ManageReceivedData takes a lock so frames are still handled
             // one at a time, though not necessarily in arrival order.
             Thread thread = new Thread(() =>
             {
-                ManageReceivedData(data);
+                foreach (byte[] frame in frames)
+                {
+                    ManageReceivedData(frame);
+                }
             });
             thread.Start();
         }
 
         private static readonly object lockObject = new object();
+
+        // Bytes received and not yet cut into frames.
+        private static readonly List<byte> received = new List<byte>();
+
+        /// <summary>
+        /// Adds data to what has been received and takes out every complete frame: the prefix and
+        /// the command byte, and for the commands that ParseData reads, a four-byte little-endian
+        /// length and that many payload bytes. Bytes before a prefix belong to no frame.
+        /// </summary>
+        private static List<byte[]> TakeFrames(byte[] data)
+        {
+            List<byte[]> frames = new List<byte[]>();
+            lock (received)
+            {
+                received.AddRange(data);
+                while (true)
+                {
+                    int start = 0;
+                    while (start < received.Count && !received.Skip(start).Take(checkByte.Length).SequenceEqual(checkByte.Take(received.Count - start)))
+                    {
+                        start++;
+                    }
+                    received.RemoveRange(0, start);
+
+                    int size = checkByte.Length + 1;
+                    if (received.Count < size)
+                    {
+                        break;
+                    }
+                    UsbComCmdType cmd = (UsbComCmdType)received[checkByte.Length];
+                    if (cmd == UsbComCmdType.OCR || cmd == UsbComCmdType.SerialNumber ||
+                        cmd == UsbComCmdType.VersionNumber || cmd == UsbComCmdType.GetDirection)
+                    {
+                        if (received.Count < size + 4)
+                        {
+                            break;
+                        }
+                        int payload = received[size] | received[size + 1] << 8 | received[size + 2] << 16 | received[size + 3] << 24;
+                        size += 4 + Math.Max(payload, 0);
+                    }
+                    if (received.Count < size)
+                    {
+                        break;
+                    }
+                    frames.Add(received.GetRange(0, size).ToArray());
+                    received.RemoveRange(0, size);
+                }
+            }
+            return frames;
+        }
 
         private static void ManageReceivedData(byte[] data)
         {
@@ -760,9 +834,9 @@ namespace WpsGoWifi
 
         private static void UninitializeSerialPort()
         {
-            // The port is only closed and detached when it is open; a closed but non-null port is
-            // kept, while the device info is always cleared.
-            if (IsConnected)
+            // The port is closed and detached even when it closed on its own; the device info is
+            // always cleared.
+            if (serialPort != null)
             {
                 serialPort.Close();
                 serialPort.DataReceived -= SerialPort_DataReceived;

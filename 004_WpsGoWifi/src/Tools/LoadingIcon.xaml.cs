@@ -27,11 +27,12 @@ namespace WpsGoWifi.Tools
             // control is hidden through a parent.
             if (this.Visibility == Visibility.Visible)
             {
-                img.BeginStoryboard(storyboard);
+                // Begun as controllable, so that Stop on the same element ends it.
+                img.BeginStoryboard(storyboard, HandoffBehavior.SnapshotAndReplace, true);
             }
             else
             {
-                storyboard.Stop();
+                storyboard.Stop(img);
             }
         }
     }

@@ -670,11 +670,13 @@ namespace WpsGoWifi.Tools
             doNotTrack = false;
             try
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
-                object o = key?.GetValue(@"DoNotTrack", null);
-                if (o != null)
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH))
                 {
-                    Boolean.TryParse(o.ToString(), out doNotTrack);
+                    object o = key?.GetValue(@"DoNotTrack", null);
+                    if (o != null)
+                    {
+                        Boolean.TryParse(o.ToString(), out doNotTrack);
+                    }
                 }
             }
             catch (Exception)
@@ -717,8 +719,11 @@ namespace WpsGoWifi.Tools
                     key = Registry.CurrentUser.CreateSubKey(REGISTRY_PATH, RegistryKeyPermissionCheck.ReadWriteSubTree);
                 }
 
-                key.SetValue(@"Uuid", guid.ToString()); //REG_SZ
-                return guid.ToString();
+                using (key)
+                {
+                    key.SetValue(@"Uuid", guid.ToString()); //REG_SZ
+                    return guid.ToString();
+                }
             }
             catch (Exception e)
             {
@@ -735,13 +740,15 @@ namespace WpsGoWifi.Tools
         {
             try
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH);
-                // A missing value yields empty, which makes GetFingerprint create and store a new
-                // id.
-                object o = key?.GetValue(@"Uuid", string.Empty);
-                if (o != null)
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(REGISTRY_PATH))
                 {
-                    return o.ToString();
+                    // A missing value yields empty, which makes GetFingerprint create and store a
+                    // new id.
+                    object o = key?.GetValue(@"Uuid", string.Empty);
+                    if (o != null)
+                    {
+                        return o.ToString();
+                    }
                 }
             }
             catch (Exception)
@@ -764,9 +771,11 @@ namespace WpsGoWifi.Tools
                 UseShellExecute = false,
                 CreateNoWindow = true
             };
-            var proc = new Process { StartInfo = psi };
-            proc.Start();
-            return proc.StandardOutput.ReadToEnd().Replace(@"UUID", String.Empty).Trim().ToUpper();
+            using (var proc = new Process { StartInfo = psi })
+            {
+                proc.Start();
+                return proc.StandardOutput.ReadToEnd().Replace(@"UUID", String.Empty).Trim().ToUpper();
+            }
         }
 
         /// <summary>

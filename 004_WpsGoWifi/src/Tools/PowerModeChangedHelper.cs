@@ -70,7 +70,7 @@ namespace WpsGoWifi.Tools
 
                     // Fire and forget, because SystemEvents expects a void handler.
                     // ResumeReconnectAsync catches its own exceptions.
-                    ResumeReconnectAsync(_resumeCts.Token);
+                    ResumeReconnectAsync(newCts.Token);
                 }
             }
         }

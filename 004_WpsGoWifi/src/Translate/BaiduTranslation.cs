@@ -202,8 +202,8 @@ namespace WpsGoWifi.Translate
         {
             if (!isInited)
             {
-                // The flag is set before the native call, so if PPBD_Initial fails, every later
-                // Init call still returns true without retrying.
+                // The flag is set before the native call and cleared again if PPBD_Initial fails,
+                // so that a later Init call tries again.
                 isInited = true;
 
                 // The object is built with the StarDict index, but each lookup below passes its
@@ -215,7 +215,8 @@ namespace WpsGoWifi.Translate
                 PPDictObj.Register_Link_Callback(PPDict_Link);
                 // On success the native side fills m_dwServiceId. A value of 0 is treated
                 // everywhere as "engine not started".
-                return PPBD_Initial(ref m_dwServiceId, bDumpLog);
+                isInited = PPBD_Initial(ref m_dwServiceId, bDumpLog);
+                return isInited;
             }
             else
                 return true;

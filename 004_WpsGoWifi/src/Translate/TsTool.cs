@@ -15,7 +15,7 @@ namespace WpsGoWifi.Translate
     internal class TsTool : IDisposable
     {
         /// <summary>
-        /// Capacity, in characters, of the output buffer handed to the native converter.
+        /// Least capacity, in characters, of the output buffer handed to the native converter.
         /// </summary>
         private const int MaxPathX16 = 4160;
 
@@ -60,15 +60,22 @@ namespace WpsGoWifi.Translate
         /// <returns></returns>
         public string Convert(string input, bool toGB, bool wordToWord = false)
         {
-            if (!_initialized)
+            StringBuilder sb;
+            // Held through the native call, so that a Dispose on another thread cannot end the
+            // session in between.
+            lock (_lock)
             {
-                throw new InvalidOperationException("TSTool is not initialized or failed.");
-            }
-            StringBuilder sb = new StringBuilder(MaxPathX16);
-            if (!TST_Big5_GB_SentenceConvert(input, sb, wordToWord, toGB))
-            {
-                // A native failure yields null, not the input, so callers must handle null.
-                return null;
+                if (!_initialized)
+                {
+                    throw new InvalidOperationException("TSTool is not initialized or failed.");
+                }
+                // The native side writes without a size limit, so the buffer grows with the input.
+                sb = new StringBuilder(Math.Max(MaxPathX16, (input?.Length ?? 0) * 2 + 1));
+                if (!TST_Big5_GB_SentenceConvert(input, sb, wordToWord, toGB))
+                {
+                    // A native failure yields null, not the input, so callers must handle null.
+                    return null;
+                }
             }
             // The corrections below give traditional forms, so only a conversion to BIG5 gets them.
             return toGB ? sb.ToString() : TsToolResultManager.CorrectWord(sb.ToString());
