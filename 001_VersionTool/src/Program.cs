@@ -7,10 +7,10 @@ namespace VersionTool
     {
         static void Main(string[] args)
         {
-            Version firstReport = new Version(10, 0, 22000, 0);
+            Version windows11 = new Version(10, 0, 22000, 0);
 
             // Systems below build 22000 skip the registry lookup and print the standard string.
-            if (Environment.OSVersion.Version < firstReport)
+            if (Environment.OSVersion.Version < windows11)
             {
                 Console.WriteLine(Environment.OSVersion.VersionString);
             }
@@ -21,7 +21,7 @@ namespace VersionTool
                 {
                     // Any exception here, including denied access, is swallowed by the catch and
                     // ends in the fallback output.
-                    RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
+                    RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion");
 
                     if (key != null)
                     {
