@@ -276,12 +276,12 @@ namespace ConsolePPUpdate
 
         private static void StartFunction(object oneObj)
         {
-            Class_Fun_Post nowG = (Class_Fun_Post)oneObj;
+            Class_Fun_Post post = (Class_Fun_Post)oneObj;
 
-            nowG.DoDownload( nowG.m_Thread_ParamStr , nowG.m_Thread_LocalFile , 1 );
-                  lock (nowG.thisLock)
+            post.DoDownload( post.m_Thread_ParamStr , post.m_Thread_LocalFile , 1 );
+                  lock (post.thisLock)
                   {
-                        nowG.m_ThreadEnded = 1;
+                        post.m_ThreadEnded = 1;
                         
                   }
             
@@ -565,29 +565,29 @@ namespace ConsolePPUpdate
         }
         public void DoTest()
         {
-            Class_Update_Logic m_UpdateObj = new Class_Update_Logic();
-            Class_Response_CheckUpd respObj = m_UpdateObj.DoCheckUpdate( "000006" , "003");
+            Class_Update_Logic updateObj = new Class_Update_Logic();
+            Class_Response_CheckUpd respObj = updateObj.DoCheckUpdate( "000006" , "003");
             
             if ( (respObj != null) && ( respObj.ok.ToLower().CompareTo( "true")==0 ) )
             {
-                Class_Response_Base tokenObj = m_UpdateObj.DoGetToken();
+                Class_Response_Base tokenObj = updateObj.DoGetToken();
                 if ( (tokenObj != null) && ( tokenObj.ok.ToLower().CompareTo("true") == 0 ) )
                 {
                     string fName;
                     
                     fName = string.Format("{0}_{1}.exe" ,"000006" , respObj.PPUpdVersion );
                     
-                    m_UpdateObj.DoGetFileSize( tokenObj.id , fName  );
+                    updateObj.DoGetFileSize( tokenObj.id , fName  );
                     
-                    m_UpdateObj = new Class_Update_Logic();
+                    updateObj = new Class_Update_Logic();
                     
-                    if ( m_UpdateObj.DoDownloadFile_Start( tokenObj.id ,fName , @"c:\tmp\aaa.bin") == 1)
+                    if ( updateObj.DoDownloadFile_Start( tokenObj.id ,fName , @"c:\tmp\aaa.bin") == 1)
                     {
                         int iCountSec = 0;
                         while (true )
                         {
                             Thread.Sleep( 1000 );
-                            if ( m_UpdateObj.DoDownloadFile_CheckStop() == 1 )
+                            if ( updateObj.DoDownloadFile_CheckStop() == 1 )
                             {
                                 break;
                             }
@@ -673,7 +673,7 @@ namespace ConsolePPUpdate
 		public string IniReadValue(string Section,string Key)
 		{
 			StringBuilder temp = new StringBuilder(16384);
-			int i = GetPrivateProfileStringW(Section,Key,"",temp, 16384, this.path);
+			GetPrivateProfileStringW(Section,Key,"",temp, 16384, this.path);
 			return temp.ToString();
 
 		}
@@ -829,11 +829,11 @@ namespace ConsolePPUpdate
 		}
 
 
-		static public int FindInMembers( string searchStr ,  object oneTBP  )
+		static public int FindInMembers( string searchStr ,  object oneObj  )
 		{
 		    int retVal = 0;
 			System.Reflection.FieldInfo[] memberInfo;
-			memberInfo = oneTBP.GetType().GetFields();
+			memberInfo = oneObj.GetType().GetFields();
 			
 			if ( memberInfo != null )
 			{
@@ -841,14 +841,14 @@ namespace ConsolePPUpdate
 				{
 					if ( memberInfo[i].FieldType == typeof(string)  )
 					{
-						if ( memberInfo[i].GetValue( oneTBP ).ToString().ToLower().Contains( searchStr.ToLower() )  )
+						if ( memberInfo[i].GetValue( oneObj ).ToString().ToLower().Contains( searchStr.ToLower() )  )
 						{
 						    retVal = 1;
 						}
 					}
 					else if ( memberInfo[i].FieldType == typeof(int)  )
 					{
-						if ( ((int)(memberInfo[i].GetValue( oneTBP ))).ToString().ToLower().Contains( searchStr.ToLower() )  )
+						if ( memberInfo[i].GetValue( oneObj ).ToString().ToLower().Contains( searchStr.ToLower() )  )
 						{
 						    retVal = 1;
 						}
@@ -903,7 +903,7 @@ namespace ConsolePPUpdate
         static public byte[] PureString( ref byte[] inData )
         {
             int i , j;
-            byte[] tPhotoStatusDataV2 = null;
+            byte[] result = null;
             
             for ( i=0;i<inData.Count();i++)
             {
@@ -913,15 +913,15 @@ namespace ConsolePPUpdate
                 }
             }
 
-            tPhotoStatusDataV2 = new byte[ i ];
-            if ( tPhotoStatusDataV2 != null )
+            result = new byte[ i ];
+            if ( result != null )
             {
                 for( j=0;j<i;j++)
                 {
-                    tPhotoStatusDataV2[j] = inData[j];
+                    result[j] = inData[j];
                 }
             }
-            return tPhotoStatusDataV2;
+            return result;
         }
         
 

@@ -179,10 +179,10 @@ namespace Sollano.Encrypt
                 return "";
             }
             System.Text.Encoding Enc = System.Text.Encoding.UTF8;
-            byte[] AA = StringToHexBytes(Target);
-            if (AA != null)
+            byte[] data = StringToHexBytes(Target);
+            if (data != null)
             {
-                Result = Enc.GetString(Decrypt(AA, Enc.GetBytes(Key)));
+                Result = Enc.GetString(Decrypt(data, Enc.GetBytes(Key)));
             }
             return Result;
         }
