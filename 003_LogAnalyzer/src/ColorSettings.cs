@@ -63,8 +63,8 @@ namespace LogAnalyzer
         /// </summary>
         public static ColorSettings DeserializeCollection(string fileName)
         {
-            ColorSettings var;
-            var = null;
+            ColorSettings settings;
+            settings = null;
             XmlSerializer xmlSerializer = null;
             FileStream fileStream = null;
             try
@@ -72,7 +72,7 @@ namespace LogAnalyzer
                 xmlSerializer = new XmlSerializer(typeof(ColorSettings));
 
                 fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-                var = (ColorSettings)xmlSerializer.Deserialize(fileStream);
+                settings = (ColorSettings)xmlSerializer.Deserialize(fileStream);
                 fileStream.Close();
                 fileStream.Dispose();
                 fileStream = null;
@@ -90,7 +90,7 @@ namespace LogAnalyzer
                 if (xmlSerializer != null)
                     xmlSerializer = null;
             }
-            return var;
+            return settings;
         }
 
         /// <summary>

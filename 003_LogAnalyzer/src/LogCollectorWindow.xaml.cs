@@ -128,8 +128,8 @@ namespace LogAnalyzer
             }
             else
             {
-                string resualt = Properties.Resources.ExecuteProcessError + e.Result;
-                MessageBox.Show(this, resualt);
+                string result = Properties.Resources.ExecuteProcessError + e.Result;
+                MessageBox.Show(this, result);
             }
             // Both branches reveal the panel, so the tool stays usable when the event log cannot
             // be read. eventLogEntries then stays an empty list.
@@ -224,10 +224,10 @@ namespace LogAnalyzer
                 {
                     // Leaves 25 pixels and splits the rest equally. For example, at 700 wide with
                     // 6 columns each gets (700 - 25) / 6 = 112.5.
-                    double tagetWidth = (listView.ActualWidth - 25) / gridView.Columns.Count;
+                    double targetWidth = (listView.ActualWidth - 25) / gridView.Columns.Count;
                     foreach (GridViewColumn gv in gridView.Columns)
                     {
-                        gv.Width = tagetWidth;
+                        gv.Width = targetWidth;
                     }
                 }
             }

@@ -18,7 +18,7 @@ namespace LogAnalyzer
 	{
 		public int Compare(DateTime x, DateTime y)
 		{
-			return ((long)x.Ticks).CompareTo((long)y.Ticks) * (-1);
+			return x.Ticks.CompareTo(y.Ticks) * (-1);
 		}
 	}
 
@@ -29,7 +29,7 @@ namespace LogAnalyzer
 	{
 		public int Compare(DateTime x, DateTime y)
 		{
-			return ((long) x.Ticks).CompareTo((long) y.Ticks);
+			return x.Ticks.CompareTo(y.Ticks);
 		}
 	}
 

@@ -84,8 +84,8 @@ namespace LogAnalyzer
         /// </summary>
         public static ModuleFileMappings DeserializeCollection(string fileName)
         {
-            ModuleFileMappings var;
-            var = null;
+            ModuleFileMappings mappings;
+            mappings = null;
             XmlSerializer xmlSerializer = null;
             FileStream fileStream =       null;
             try
@@ -93,7 +93,7 @@ namespace LogAnalyzer
                 xmlSerializer = new XmlSerializer(typeof(ModuleFileMappings));
 
                 fileStream  = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-                var         = (ModuleFileMappings) xmlSerializer.Deserialize(fileStream);
+                mappings    = (ModuleFileMappings) xmlSerializer.Deserialize(fileStream);
                 fileStream.Close();
                 fileStream.Dispose();
                 fileStream = null;
@@ -113,7 +113,7 @@ namespace LogAnalyzer
                     xmlSerializer = null;
                 }
             }
-            return var;
+            return mappings;
         }
 
         /// <summary>

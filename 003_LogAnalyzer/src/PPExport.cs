@@ -46,8 +46,8 @@ namespace LogAnalyzer
                 var fullPath = localLogPath + string.Format(@"Log\{0}", string.Format("{0}\\EventLog.xlsx", name));
                 while (System.IO.File.Exists(fullPath))
                 {
-                    string num = "EventLog" + "_" + number.ToString() + ".xlsx";
-                    fullPath = localLogPath + string.Format(@"Log\{0}", string.Format("{0}\\{1}", name, num));
+                    string fileName = "EventLog" + "_" + number.ToString() + ".xlsx";
+                    fullPath = localLogPath + string.Format(@"Log\{0}", string.Format("{0}\\{1}", name, fileName));
                     number++;
                 }
                 workbook.SaveAs(fullPath);
@@ -67,7 +67,7 @@ namespace LogAnalyzer
         {
             var defaultLogFolder = "";
             var sourceFile = "";
-            var backupFolder = localLogPath + string.Format(@"{0}", "Log");
+            var backupFolder = localLogPath + "Log";
             try
             {
                 if (!Directory.Exists(backupFolder))

@@ -132,7 +132,7 @@ namespace LogAnalyzer
             }
             catch (Exception exp)
             {
-                MessageBox.Show($"{string.Format(Properties.Resources.CreateTempDirError, tempFolder, exp.Message)}");
+                MessageBox.Show(string.Format(Properties.Resources.CreateTempDirError, tempFolder, exp.Message));
                 return;
             }
 

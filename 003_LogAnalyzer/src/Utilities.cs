@@ -201,7 +201,6 @@ namespace LogAnalyzer
                 var key = string.Format(@"HKEY_CURRENT_USER\SOFTWARE\Sollano\{0}", info.RegistryName);
                 try
                 {
-                    var startKey = @"Software\Sollano";
                     var startKeyIndex = key.IndexOf(@"HKEY_CURRENT_USER");
                     // The sub-key starts after "HKEY_CURRENT_USER\". For example,
                     // "HKEY_CURRENT_USER\SOFTWARE\...\{RegistryName}" becomes

@@ -557,7 +557,7 @@ namespace LogAnalyzer
                         }
                     }
                     logFileList.Add(logFileObj);
-                    bkWorker.ReportProgress((((int)(i + 1) * 10000) / fileCount), "正在匯入 Log 文件 ...");
+                    bkWorker.ReportProgress((((i + 1) * 10000) / fileCount), "正在匯入 Log 文件 ...");
                     // The 10 ms sleep per file adds up: 500 files take at least 5 s longer.
                     Thread.Sleep(10);
                 }
@@ -719,7 +719,7 @@ namespace LogAnalyzer
                         }
 
                         iGUIUpdateRate++;
-                        bkWorker.ReportProgress(((int)(iGUIUpdateRate) * 10000 / exportCnt), "正在匯出 Log ...");
+                        bkWorker.ReportProgress((iGUIUpdateRate * 10000 / exportCnt), "正在匯出 Log ...");
                         Thread.Sleep(10);
                     }
 
@@ -840,7 +840,7 @@ namespace LogAnalyzer
                         // reports, each followed by a 1 ms sleep.
                         if ((inputCount < 10000) || (i % x100 == 0))
                         {
-                            bkWorker.ReportProgress(((int)(i + 1) * 10000 / inputCount), "正在搜尋 Log ...");
+                            bkWorker.ReportProgress(((i + 1) * 10000 / inputCount), "正在搜尋 Log ...");
                             Thread.Sleep(1);
                         }
                     }
@@ -947,7 +947,7 @@ namespace LogAnalyzer
                         }
                     }
 
-                    bkWorker.ReportProgress(((int)(i + 1) * 10000 / restoredFileCount), "正在回復前次匯入的 Log 文件 ...");
+                    bkWorker.ReportProgress(((i + 1) * 10000 / restoredFileCount), "正在回復前次匯入的 Log 文件 ...");
                     Thread.Sleep(10);
                 }
 
@@ -1078,9 +1078,9 @@ namespace LogAnalyzer
                         CommonLog.WSLog.WriteLog(m_LogEnviObj, "MainWindow", CommonLog.LOG_LEVEL.LL_SUB_FUNC, "completed = " + ((i + 1) * 100.0 / srcFilesCount).ToString());
                     }
                     if (i + 1 < srcFilesCount)
-                        bkWorker.ReportProgress(((int)(i + 1) * 10000 / srcFilesCount), "正在搜尋 源代碼 ... " + Path.GetFileName(srcFileList[i + 1]));
+                        bkWorker.ReportProgress(((i + 1) * 10000 / srcFilesCount), "正在搜尋 源代碼 ... " + Path.GetFileName(srcFileList[i + 1]));
                     else
-                        bkWorker.ReportProgress(((int)(i + 1) * 10000 / srcFilesCount), "正在搜尋 源代碼 ... 完成!");
+                        bkWorker.ReportProgress(((i + 1) * 10000 / srcFilesCount), "正在搜尋 源代碼 ... 完成!");
                     Thread.Sleep(10);
                 }
                 #region Step 2
@@ -1148,7 +1148,7 @@ namespace LogAnalyzer
                 // One tick is 100 ns, so dividing by 10000 gives milliseconds: 25000 ticks are
                 // logged as 2.5 ms.
                 long elapse1 = elapseFull - start;
-                CommonLog.WSLog.WriteLog(m_LogEnviObj, "MainWindow", CommonLog.LOG_LEVEL.LL_NORMAL_LOG, "二次搜尋, 總共資料量 " + totalMeet.ToString() + ", 耗時 = " + ((double)elapse1 / 10000.0).ToString() + " ms");
+                CommonLog.WSLog.WriteLog(m_LogEnviObj, "MainWindow", CommonLog.LOG_LEVEL.LL_NORMAL_LOG, "二次搜尋, 總共資料量 " + totalMeet.ToString() + ", 耗時 = " + (elapse1 / 10000.0).ToString() + " ms");
 
                 #endregion
                 Thread.Sleep(10);
@@ -1400,7 +1400,7 @@ namespace LogAnalyzer
                                 List<ComposedLog> combinedItems = new List<ComposedLog>();
 
                                 int selectedCnt = selectedItems.Count;
-                                int counc = 0;
+                                int count = 0;
                                 foreach (var item in selectedItems)
                                 {
                                     //使用者中斷?
@@ -1411,8 +1411,8 @@ namespace LogAnalyzer
                                     {
                                         combinedItems.AddRange(selectedFile.logList);
                                     }
-                                    counc++;
-                                    bkWorker.ReportProgress((int)(counc * 10000.0 / selectedCnt), "正在處理選取的 Log ...");
+                                    count++;
+                                    bkWorker.ReportProgress((int)(count * 10000.0 / selectedCnt), "正在處理選取的 Log ...");
                                     Thread.Sleep(10);
                                 }
                                 arg.Result = combinedItems;
@@ -1892,7 +1892,7 @@ namespace LogAnalyzer
                             if ((logCount < 10000) || ((i % x100) == 0))
                             {
                                 if (thread_delegate != null)
-                                    thread_delegate((((double)i + 1.0) * 1 / logCount), null);
+                                    thread_delegate(((i + 1.0) / logCount), null);
                             }
                         }
 
@@ -1918,7 +1918,7 @@ namespace LogAnalyzer
                                 if ((logCount < 10000) || ((i % x100) == 0))
                                 {
                                     if (thread_delegate != null)
-                                        thread_delegate((((double)i + 1.0) * 1 / logCount), null);
+                                        thread_delegate(((i + 1.0) / logCount), null);
                                 }
                             }
 
