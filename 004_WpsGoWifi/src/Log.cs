@@ -70,14 +70,14 @@ namespace WpsGoWifi
                 string sFileName = Path.GetFileNameWithoutExtension(FileName);
                 // A date suffix gives a new file each day, e.g. "ADB" on 2024-03-05 becomes
                 // "ADB20240305.log".
-                string sYear = DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+                string sDate = DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                 if(String.IsNullOrEmpty(sExt))
                 {
                     sExt = ".log";
                 }
                 // The date goes between the base name and the extension, so "Tcp.txt" becomes
                 // "Tcp20240305.txt".
-                string fnFileName = logPath + sFileName + sYear + sExt;
+                string fnFileName = logPath + sFileName + sDate + sExt;
 
                 lock (m_sLockFlag)
                 {

@@ -23,7 +23,7 @@ using Button = System.Windows.Controls.Button;
 using MenuItem = System.Windows.Controls.MenuItem;
 using MessageBox = System.Windows.MessageBox;
 using Orientation = WpsGoWifi.Translate.Orientation;
-using Point4 = System.Windows.Point;
+using WpfPoint = System.Windows.Point;
 using Rect = System.Windows.Rect;
 using ToggleButton = System.Windows.Controls.Primitives.ToggleButton;
 using Utility = WpsGoWifi.Tools.Utility;
@@ -165,7 +165,6 @@ namespace WpsGoWifi
             battery3.Freeze();
             battery4 = new BitmapImage(new Uri("pack://application:,,,/Images/main/ic_bettery_01.png"));
             battery4.Freeze();
-            _ = MainWindow.IsConnected;
             if (GlobalEvent.CurrentConnectType == ConnectType.UsbCom)
             {
                 battery.Visibility = Visibility.Hidden;
@@ -393,9 +392,9 @@ namespace WpsGoWifi
                 var hMonitor = Win32.MonitorFromWindow(windowInterop.Handle, Win32.MONITOR_DEFAULTTONEAREST);
                 if (hMonitor == IntPtr.Zero) return;
 
-                Win32.NativeMonitorInfo itor = new Win32.NativeMonitorInfo();
-                Win32.GetMonitorInfo(hMonitor, itor);
-                Win32.NativeRectangle originScreen = itor.Monitor;
+                Win32.NativeMonitorInfo monitorInfo = new Win32.NativeMonitorInfo();
+                Win32.GetMonitorInfo(hMonitor, monitorInfo);
+                Win32.NativeRectangle originScreen = monitorInfo.Monitor;
 
                 var source = PresentationSource.FromVisual(this);
                 if (source?.CompositionTarget == null) return;
@@ -403,15 +402,15 @@ namespace WpsGoWifi
 
                 // Monitor bounds come in device pixels, while Left/Top are in DIPs. At 150%
                 // scaling, a 2880-pixel-wide monitor becomes 1920 DIPs.
-                var topLeft = transformMatrix.Transform(new Point4(originScreen.Left, originScreen.Top));
-                var bottomRight = transformMatrix.Transform(new Point4(originScreen.Right, originScreen.Bottom));
+                var topLeft = transformMatrix.Transform(new WpfPoint(originScreen.Left, originScreen.Top));
+                var bottomRight = transformMatrix.Transform(new WpfPoint(originScreen.Right, originScreen.Bottom));
                 var transferScreen = new Rect(topLeft, bottomRight);
 
                 var location = Settings.Default.BarLocation;
                 // Point.Empty means no location has been saved, so the bar is centred on the
                 // monitor. For example, on a 1920x1080 DIP screen with a 250x40 bar, the position
                 // is (835, 520).
-                Point4 newPosition = location != Point.Empty ? new Point4(location.X, location.Y) : new Point4((transferScreen.Left + transferScreen.Right - this.Width) / 2,
+                WpfPoint newPosition = location != Point.Empty ? new WpfPoint(location.X, location.Y) : new WpfPoint((transferScreen.Left + transferScreen.Right - this.Width) / 2,
                     (transferScreen.Top + transferScreen.Bottom - this.Height) / 2);
                 // The whole bar must lie on the nearest monitor. Otherwise, for example after a
                 // monitor is removed or the scaling changes, the saved position is dropped and the
@@ -1312,7 +1311,7 @@ namespace WpsGoWifi
             };
 
             if (this.Dispatcher.CheckAccess()) actionAllow();
-            else this.Dispatcher.Invoke((Action)actionAllow);
+            else this.Dispatcher.Invoke(actionAllow);
 
             return isAllow;
         }

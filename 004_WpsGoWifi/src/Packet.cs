@@ -181,7 +181,7 @@ namespace WpsGoWifi
 
         public static Packet CreateSleepPacket(string uid, string penId, SleepTime time)
         {
-            var shutdown = new Packet
+            var sleep = new Packet
             {
                 cmd = Command.Message,
                 body = new MessageBody()
@@ -195,7 +195,7 @@ namespace WpsGoWifi
                     }
                 }
             };
-            return shutdown;
+            return sleep;
         }
 
         public static Packet CreateHeartbeatPacket()

@@ -38,11 +38,11 @@ namespace WpsGoWifi.Connect
             // including the 1.5 s wait.
             blockClosing = true;
             await Task.Delay(1500);
-            bool rectConection = false;
+            bool connected = false;
             try
             {
                 WriteLog(LOG_LEVEL.LL_TRACE_LOG, "Try to UsbComClientManager.Connect");
-                rectConection = UsbComClientManager.Connect();
+                connected = UsbComClientManager.Connect();
                 WriteLog(LOG_LEVEL.LL_TRACE_LOG, "UsbComClientManager.Connect OK");
             }
             catch(Exception ex)
@@ -52,7 +52,7 @@ namespace WpsGoWifi.Connect
             // Reset whether Connect returned or threw, so a failed attempt never leaves the window
             // unclosable.
             blockClosing = false;
-            if (rectConection)
+            if (connected)
             {
                 WriteLog(LOG_LEVEL.LL_TRACE_LOG, "RequestDeviceInfo");
                 await UsbComClientManager.RequestDeviceInfo();

@@ -224,16 +224,16 @@ namespace WpsGoWifi.Tools
             }
             else if (arr != null && arr.Length == 3)
             {
-                var o1 = arr[0] as string;
-                var o2 = arr[1] as string;
-                var o3 = arr[2] as string;
-                if (o1 == null || o2 == null || o3 == null)
+                var moduleName = arr[0] as string;
+                var errorMessage = arr[1] as string;
+                var title = arr[2] as string;
+                if (moduleName == null || errorMessage == null || title == null)
                 {
                     result.ExcptionType = TrackerExcptionType.ArgumentExcption;
                     return;
                 }
 
-                result = tracker.SendErrorLog(o1, o2, o3);
+                result = tracker.SendErrorLog(moduleName, errorMessage, title);
             }
 
             e.Result = result;

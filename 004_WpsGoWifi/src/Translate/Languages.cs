@@ -299,9 +299,9 @@ namespace WpsGoWifi.Translate
                     // resource, the culture name itself is shown. A code CultureInfo rejects
                     // throws and ends in the catch, which returns an empty string.
                     var ci = new CultureInfo(languageCode);
-                    string abc = ci.EnglishName;
-                    abc = "IDS_TRAN_" + abc.ToUpper();
-                    return LangNames.ResourceManager.GetString(abc) ?? ci.Name;
+                    string resourceKey = ci.EnglishName;
+                    resourceKey = "IDS_TRAN_" + resourceKey.ToUpper();
+                    return LangNames.ResourceManager.GetString(resourceKey) ?? ci.Name;
                 }
             }
             catch (System.Exception ex)
