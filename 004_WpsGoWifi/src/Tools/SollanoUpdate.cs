@@ -103,19 +103,17 @@ namespace WpsGoWifi.Tools
             if (!Properties.Settings.Default.AutoUpdate)
                 return;
 
-            // Each error is matched by its named constant or by its raw value, so either form is
-            // handled.
-            if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_UNKNOW || iRetCode == -1)
+            if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_UNKNOW)
             {
                 WriteLog("DEFINE_RETCODE_ERR_UNKNOW", LOG_LEVEL.LL_SERIOUS_ERROR);
             }
 
-            else if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_MUTEX || iRetCode == -2)
+            else if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_MUTEX)
             {
                 WriteLog("DEFINE_RETCODE_ERR_MUTEX", LOG_LEVEL.LL_SERIOUS_ERROR);
             }
 
-            else if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_APP_ABOUT || iRetCode == -5)
+            else if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_APP_ABOUT)
             {
                 WriteLog("DEFINE_RETCODE_ERR_APP_ABOUT", LOG_LEVEL.LL_SERIOUS_ERROR);
             }
@@ -214,7 +212,7 @@ namespace WpsGoWifi.Tools
                     WriteLog("DEFINE_RETCODE_OK_DOWNLOAD_OK, read file fail!", LOG_LEVEL.LL_SERIOUS_ERROR);
                 }
             }
-            else if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_CANT_CONNECT_TO_SVR || iRetCode == -4)
+            else if (iRetCode == Class_PPLiveUpdate.DEFINE_RETCODE_ERR_CANT_CONNECT_TO_SVR)
             {
                 WriteLog("DEFINE_RETCODE_ERR_CANT_CONNECT_TO_SVR", LOG_LEVEL.LL_SERIOUS_ERROR);
                 Retry();
