@@ -49,7 +49,7 @@ namespace WpsGoWifi
             szAPPID.Append("WPSWiFi");
             // Fills serviceID, which is passed to every later native call.
             int rtn = SWMG_Init(ref serviceID, szAPPID, enableLog);
-            if (1 != rtn)
+            if (RTN_SWMG_SUCCESS != rtn)
             {
                 return false;
             }
@@ -58,9 +58,7 @@ namespace WpsGoWifi
 
         public static void Uninit()
         {
-            /// <summary>
-            /// 程式退出點
-            /// </summary>            
+            // 程式退出點
             if (serviceID == 0)
             {
                 return;
@@ -68,7 +66,7 @@ namespace WpsGoWifi
 
             // The native result is ignored; the ID is cleared anyway so that a second Uninit does
             // nothing.
-            int rtn = SWMG_UnInit(serviceID);
+            SWMG_UnInit(serviceID);
             serviceID = 0;
         }
 
@@ -84,7 +82,7 @@ namespace WpsGoWifi
         /// <summary>
         /// 文字傳送
         /// </summary>
-        /// <param name="strSend">欲傳的文字</param>
+        /// <param name="inputStrSend">欲傳的文字</param>
         public static void SendWord(string inputStrSend)
         {
             if (string.IsNullOrEmpty(inputStrSend))
@@ -96,7 +94,7 @@ namespace WpsGoWifi
             bool bTail = true;                  //決定是否是最終傳送值
             // The length is taken after the carriage returns are removed, in UTF-16 units to match
             // the LPWStr marshalling.
-            int nResult = SWMG_Send(serviceID, inputStrSend, (uint)inputStrSend.Length, bTail);
+            SWMG_Send(serviceID, inputStrSend, (uint)inputStrSend.Length, bTail);
         }
     }
 }

@@ -584,7 +584,7 @@ namespace WpsGoWifi.Translate
                 }
 
                 // Blocks this callback thread for 1000 ms before reopening the window.
-                System.Threading.Thread.Sleep(RESULT_SUCCEED);
+                System.Threading.Thread.Sleep(1000);
 
                 TtsShowWindow?.Invoke(null, new TtsInstallArgs(strError));
                 WriteLog(LOG_LEVEL.LL_TRACE_LOG, "P_Exited() ... done.");
