@@ -125,7 +125,7 @@ namespace WpsGoWifi
 
             // Numbering restarts at 100 on each connect, so the first request after a connect goes
             // out as #101.
-            sessionId = WAIT_MS;
+            sessionId = 100;
             isWaitForServer = false;
             lastCommand = null;
 

@@ -15,13 +15,9 @@ namespace WpsGoWifi.Connect
     public partial class WpsGoConnectWindow
     {
         /// <summary>
-        /// Timeout in seconds. The same value is also used below as the required pen-ID length of
-        /// 10.
+        /// Timeout in seconds.
         /// </summary>
         private const int STOP_TIMEOUT = 10;
-        /// <summary>
-        /// Also used as the length of each pen-ID half, 5.
-        /// </summary>
         private const int CLEAR_TIMEOUT = 5;
         private uint closeMsg;
         private HwndSource hSource;
@@ -76,7 +72,7 @@ namespace WpsGoWifi.Connect
 
             // A saved ID of 10 or more characters is split into two five-character halves and
             // connected at once. Substring needs the length check.
-            if (!string.IsNullOrEmpty(Properties.Settings.Default.LastPenId) && Properties.Settings.Default.LastPenId.Length >= STOP_TIMEOUT)
+            if (!string.IsNullOrEmpty(Properties.Settings.Default.LastPenId) && Properties.Settings.Default.LastPenId.Length >= 10)
             {
                 WpsGoClient.Close(true);
                 tbPenId1.Text = Properties.Settings.Default.LastPenId.Substring(0, 5);
@@ -142,7 +138,7 @@ namespace WpsGoWifi.Connect
             WriteLog(LOG_LEVEL.LL_TRACE_LOG, "BtnConnect_OnClick()... sender=" + sender);
             // The two halves are joined. Fewer than 10 characters are rejected.
             WpsGoClient.PenId = tbPenId1.Text + tbPenId2.Text;
-            if (WpsGoClient.PenId.Length < STOP_TIMEOUT)
+            if (WpsGoClient.PenId.Length < 10)
             {
                 MessageBox.Show(this, Properties.Resources.MsgPenIdWrong, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 btnConnect.IsEnabled = panelPenId.IsEnabled = true;
@@ -307,7 +303,7 @@ namespace WpsGoWifi.Connect
         private void TbPenId1_OnTextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             // Focus moves to the second box once the first holds five characters.
-            if (tbPenId1.Text.Length >= CLEAR_TIMEOUT)
+            if (tbPenId1.Text.Length >= 5)
                 tbPenId2.Focus();
         }
 
@@ -324,7 +320,7 @@ namespace WpsGoWifi.Connect
             {
                 // Enter connects only when both halves are exactly five characters and no attempt
                 // is running.
-                if (tbPenId1.Text.Length == CLEAR_TIMEOUT && tbPenId2.Text.Length == CLEAR_TIMEOUT && btnConnect.IsEnabled)
+                if (tbPenId1.Text.Length == 5 && tbPenId2.Text.Length == 5 && btnConnect.IsEnabled)
                 {
                     BtnConnect_OnClick(null, null);
                 }

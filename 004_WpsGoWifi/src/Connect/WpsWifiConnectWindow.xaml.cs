@@ -19,10 +19,6 @@ namespace WpsGoWifi.Connect
     {
         #region Private Variables
 
-        /// <summary>
-        /// Also used as the required pen ID length: 10 characters, split 5 + 5 into the two text
-        /// boxes.
-        /// </summary>
         private const int STOP_TIMEOUT = 10;   // 10秒
         private const int CLEAR_TIMEOUT = 5;
         private uint closeMsg;
@@ -77,7 +73,7 @@ namespace WpsGoWifi.Connect
             GlobalEvent.CurrentConnectType = ConnectType.None;
 
             timeoutTimer = new DispatcherTimer();
-            timeoutTimer.Interval = TimeSpan.FromSeconds(10);
+            timeoutTimer.Interval = TimeSpan.FromSeconds(STOP_TIMEOUT);
             timeoutTimer.Tick += TimeoutTimer_Tick;
         }
 
@@ -148,7 +144,7 @@ namespace WpsGoWifi.Connect
                 BtnConnect_OnClick(null, null);
             }
             else if (!String.IsNullOrEmpty(Properties.Settings.Default.LastPenId)
-                && Properties.Settings.Default.LastPenId.Length >= STOP_TIMEOUT)
+                && Properties.Settings.Default.LastPenId.Length >= 10)
             {
                 // The saved ID path first drops any stale socket so Connect below opens a fresh
                 // one.
@@ -222,7 +218,7 @@ namespace WpsGoWifi.Connect
             // WiFi
             WpsWifiClient.PenId = tbPenId1.Text + tbPenId2.Text;
             // Fewer than 10 characters, e.g. "12345" + "678", is rejected before any network work.
-            if (WpsWifiClient.PenId.Length < STOP_TIMEOUT)
+            if (WpsWifiClient.PenId.Length < 10)
             {
                 MessageBox.Show(this, Properties.Resources.MsgPenIdWrong, Properties.Resources.TitleMessage, MessageBoxButton.OK, MessageBoxImage.Information);
                 btnConnect.IsEnabled = panelPenId.IsEnabled = true;
