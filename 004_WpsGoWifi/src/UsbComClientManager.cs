@@ -455,7 +455,7 @@ namespace WpsGoWifi
                     }
                     received.RemoveRange(0, start);
 
-                    int size = checkByte.Length + 1;
+                    int size = checkByte.Length + cmd_length;
                     if (received.Count < size)
                     {
                         break;
@@ -464,12 +464,12 @@ namespace WpsGoWifi
                     if (cmd == UsbComCmdType.OCR || cmd == UsbComCmdType.SerialNumber ||
                         cmd == UsbComCmdType.VersionNumber || cmd == UsbComCmdType.GetDirection)
                     {
-                        if (received.Count < size + 4)
+                        if (received.Count < size + lc_length)
                         {
                             break;
                         }
                         int payload = received[size] | received[size + 1] << 8 | received[size + 2] << 16 | received[size + 3] << 24;
-                        size += 4 + Math.Max(payload, 0);
+                        size += lc_length + Math.Max(payload, 0);
                     }
                     if (received.Count < size)
                     {
@@ -489,7 +489,7 @@ namespace WpsGoWifi
                 try
                 {
                     // A frame needs at least the three prefix bytes plus the command byte.
-                    if (data.Length < checkByte.Length + 1)
+                    if (data.Length < checkByte.Length + cmd_length)
                     {
                         WriteLog(LOG_LEVEL.LL_TRACE_LOG, "Receive data but too small.");
                         return;
@@ -515,7 +515,7 @@ namespace WpsGoWifi
                     // The command byte sits right after the three-byte prefix, so frames are laid
                     // out as prefix, command, then for payload commands a four-byte little-endian
                     // length and the payload bytes.
-                    UsbComCmdType cmd = (UsbComCmdType)data[checkByte.Length + 1 - 1];
+                    UsbComCmdType cmd = (UsbComCmdType)data[checkByte.Length + cmd_length - 1];
                     WriteLog(LOG_LEVEL.LL_TRACE_LOG, string.Format("Receive {0}.", cmd));
 
                     Console.WriteLine(cmd);
@@ -549,13 +549,13 @@ namespace WpsGoWifi
                                 // LastSN is stored before this length check, so a short serial
                                 // number still counts toward IsGetDeviceInfo but raises no
                                 // SerialNumberInfo event and leaves LastModel unchanged.
-                                if (res.Length < 5)
+                                if (res.Length < model_length)
                                 {
                                     WriteLog(LOG_LEVEL.LL_TRACE_LOG, "Receive data with wrong serial number length.");
                                     return;
                                 }
                                 // The model is the first five characters of the serial number.
-                                LastModel = res.Substring(0, 5);
+                                LastModel = res.Substring(0, model_length);
                                 SerialNumberInfo?.Invoke(null, new UsbComSerialNumberInfo
                                 {
                                     SerialNumber = res,
@@ -649,9 +649,9 @@ namespace WpsGoWifi
             // Callers have only checked that the frame holds the prefix and command byte, so a
             // frame shorter than eight bytes makes this copy throw; ManageReceivedData catches
             // that and logs it.
-            byte[] lc = new byte[4];
+            byte[] lc = new byte[lc_length];
 
-            for (int i = 0; i < lc.Length; i++) lc[i] = data[checkByte.Length + 1 + i];
+            for (int i = 0; i < lc.Length; i++) lc[i] = data[checkByte.Length + cmd_length + i];
 
             // The length field is read as little-endian; on a big-endian host the bytes are
             // reversed first so BitConverter still yields the right value.
@@ -662,14 +662,14 @@ namespace WpsGoWifi
             // Rejects a zero or negative length and any length that would read past the received
             // buffer; for example a 20-byte frame can carry at most 20 - 3 - 1 - 4 = 12 payload
             // bytes.
-            if (length <= 0 || checkByte.Length + 1 + 4 + length > data.Length)
+            if (length <= 0 || checkByte.Length + cmd_length + lc_length + length > data.Length)
             {
                 WriteLog(LOG_LEVEL.LL_TRACE_LOG, "Parse data but get wrong length.");
                 return null;
             }
 
             byte[] resBytes = new byte[length];
-            for (int i = 0; i < resBytes.Length; i++) resBytes[i] = data[checkByte.Length + 1 + 4 + i];
+            for (int i = 0; i < resBytes.Length; i++) resBytes[i] = data[checkByte.Length + cmd_length + lc_length + i];
 
 
 
