@@ -85,9 +85,9 @@ namespace WpsGoWifi
             cbTargetLang.ItemsSource = targetLangages = Languages.TargetTranslateLangs;
 
             // 强制加载必要组件, 开启 log
-            var LogLevel = Logger.GetLogLevel() >= LOG_LEVEL.LL_SUB_FUNC;
-            GoogleTranslate.Init(LogLevel);
-            Baidu.Init(LogLevel);
+            var enableLog = Logger.GetLogLevel() >= LOG_LEVEL.LL_SUB_FUNC;
+            GoogleTranslate.Init(enableLog);
+            Baidu.Init(enableLog);
 
             GlobalEvent.OnCloseApp += GlobalEvent_OnCloseApp;
 
@@ -156,8 +156,8 @@ namespace WpsGoWifi
                 tbSourceText.CaretIndex = insertIndex;
 
                 // 让插入光标能够显示
-                var pos1 = tbSourceText.GetRectFromCharacterIndex(insertIndex);
-                tbSourceText.ScrollToVerticalOffset(pos1.Top);
+                var caretRect = tbSourceText.GetRectFromCharacterIndex(insertIndex);
+                tbSourceText.ScrollToVerticalOffset(caretRect.Top);
                 tbSourceText.Focus();
             });
         }
@@ -184,11 +184,11 @@ namespace WpsGoWifi
                     {
                         // The caret position is read before Text is assigned, because assigning
                         // Text resets the caret.
-                        var pos2 = tbSourceText.CaretIndex + Environment.NewLine.Length;
+                        var caretIndex = tbSourceText.CaretIndex + Environment.NewLine.Length;
 
                         tbSourceText.Text = tbSourceText.Text.Insert(tbSourceText.CaretIndex, Environment.NewLine);
 
-                        tbSourceText.CaretIndex = pos2;
+                        tbSourceText.CaretIndex = caretIndex;
                         tbSourceText.Focus();
                     };
 
@@ -196,22 +196,22 @@ namespace WpsGoWifi
                 case HardwareKeys.Space:
                     action = () =>
                     {
-                        var pos3 = tbSourceText.CaretIndex + 1;
+                        var caretIndex = tbSourceText.CaretIndex + 1;
 
                         tbSourceText.Text = tbSourceText.Text.Insert(tbSourceText.CaretIndex, " ");
 
-                        tbSourceText.CaretIndex = pos3;
+                        tbSourceText.CaretIndex = caretIndex;
                         tbSourceText.Focus();
                     };
                     break;
                 case HardwareKeys.Tab:
                     action = () =>
                     {
-                        var pos4 = tbSourceText.CaretIndex + 1;
+                        var caretIndex = tbSourceText.CaretIndex + 1;
 
                         tbSourceText.Text = tbSourceText.Text.Insert(tbSourceText.CaretIndex, "\t");
 
-                        tbSourceText.CaretIndex = pos4;
+                        tbSourceText.CaretIndex = caretIndex;
                         tbSourceText.Focus();
                     };
                     break;
@@ -701,7 +701,6 @@ namespace WpsGoWifi
 
         private void BufferWindow_OnPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            var key = e.Key;
         }
 
         private void RunOnUi(Action action)

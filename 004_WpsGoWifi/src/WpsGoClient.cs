@@ -196,8 +196,8 @@ namespace WpsGoWifi
                         DoServerResponse(response);
                         break;
                     case WpsGoCommand.SVR_BOARDCAST:
-                        DeviceResponse response2 = JsonConvert.DeserializeObject<DeviceResponse>(e.Data);
-                        DoDeviceResponse(response2);
+                        DeviceResponse broadcast = JsonConvert.DeserializeObject<DeviceResponse>(e.Data);
+                        DoDeviceResponse(broadcast);
                         break;
                     default:
                         WriteLog(LOG_LEVEL.LL_SUB_FUNC, "OnMessage unhandled command=" + packet.Command);

@@ -141,8 +141,8 @@ namespace WpsGoWifi
                 wsClient.SslConfiguration.EnabledSslProtocols |= SslProtocols.Tls;
                 wsClient.SslConfiguration.EnabledSslProtocols |= SslProtocols.Tls11;
                 wsClient.SslConfiguration.EnabledSslProtocols |= SslProtocols.Tls12;
-                // Uses the same 10 s as the heartbeat period.
-                wsClient.WaitTime = new TimeSpan(0, 0, 0, HEARTBEAT_INTERVAL_S);
+                // Ten-second wait time for the WebSocket handshake and close.
+                wsClient.WaitTime = new TimeSpan(0, 0, 0, 10);
 
                 wsClient.OnMessage += WsClient_OnMessage;
                 wsClient.OnOpen += WsClient_OnOpen;
