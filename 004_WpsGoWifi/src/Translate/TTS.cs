@@ -28,8 +28,7 @@ namespace WpsGoWifi.Translate
         public const string Arg_InstallSingleLang = "6668";
 
         /// <summary>
-        /// Installer exit code for success. The same value is also used as the millisecond delay in
-        /// P_Exited.
+        /// Installer exit code for success.
         /// </summary>
         public const int RESULT_SUCCEED = 1000;
         public const int RESULT_FAILED = 0;
