@@ -24,7 +24,7 @@ namespace WpsGoWifi
         public event EventHandler ServerDisconnected;
         public event EventHandler<string> ServerMessage;
 
-        public async Task<bool> ConnectAsync(string address, int port, int timeoutMs = 3000)
+        public async Task<bool> ConnectAsync(string address, int port, int timeoutMs = connectTimeoutMs)
         {
             if(isConnected)
             {
