@@ -726,7 +726,7 @@ namespace WpsGoWifi
             // Frame: prefix, command, length 1 as four little-endian bytes, then one byte, 1 for
             // left hand and 0 for right.
             SendData((checkByte.Concat(new byte[] { (byte)UsbComCmdType.SetDirection }
-                .Concat(new byte[4] { 1, 0, 0, 0 }).Concat(
+                .Concat(new byte[lc_length] { 1, 0, 0, 0 }).Concat(
                 new byte[] { (byte)(isLeftHand == true ? 1 : 0) }))).ToArray());
 
         }
